@@ -44,6 +44,7 @@ using Dalnonix.Graph.Core.Client;
 
 namespace Dalnonix.Graph.Cms.Query
 {
+	using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 	/// <summary>
 	/// Expression based Content Query Container for Graph CMS
 	/// </summary>

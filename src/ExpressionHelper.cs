@@ -277,7 +277,7 @@ namespace Dalnonix.Graph.Cms.Query
         /// member's type and the given operator; otherwise the field name is returned unchanged. No
         /// separator is inserted, so any dot must come from the registry's string.
         /// </summary>
-        internal static string ExpandComplexFieldName(string fieldName, Expression expressionBody, string? operatorName = null)
+        internal static string ExpandComplexFieldName(this string fieldName, Expression expressionBody, string? operatorName = null)
         {
             // The type comes from the member, from the member under a Convert, or from a method's
             // return type with Task<T> unwrapped to T. Any other body shape skips expansion.
@@ -315,7 +315,7 @@ namespace Dalnonix.Graph.Cms.Query
         /// Accepts the same two shapes as the other selector methods but does not consult computed
         /// paths, so a method-call selector throws here instead of resolving.
         /// </summary>
-        public static MemberExpression ResolveMember<T, TProperty>(Expression<Func<T, TProperty>> selector)
+        public static MemberExpression ResolveMember<T, TProperty>(this Expression<Func<T, TProperty>> selector)
         {
             if (selector.Body is MemberExpression bodyMemberExpression)
             {

@@ -1,4 +1,5 @@
 using System.Security.Principal;
+using Dalnonix.Graph.Cms.Query.Abstractions;
 
 namespace Dalnonix.Graph.Cms.Query;
 

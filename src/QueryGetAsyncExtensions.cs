@@ -9,6 +9,7 @@
  */
 using System.Runtime.CompilerServices;
 using System.Text.Json;
+using Dalnonix.Graph.Cms.Query.Abstractions;
 
 namespace Dalnonix.Graph.Cms.Query;
 

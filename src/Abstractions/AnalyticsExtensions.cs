@@ -6,9 +6,11 @@
  * wrapper implementing the interface, throws InvalidOperationException naming that type.
  */
 using Dalnonix.Graph.Cms.Query.Implementation;
+using Dalnonix.Graph.Core.Client;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions
 {
+    using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 	/// <summary>
 	/// Extension methods for internal query types that add client-side behavior.
 	/// </summary>

@@ -15,6 +15,7 @@ using Dalnonix.Graph.Cms.Query.Implementation;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions
 {
+    using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
     /// <summary>
     /// Authentication extensions for Dalnonix Graph queries.
     /// These are optional methods that only work when content delivery authentication is enabled.

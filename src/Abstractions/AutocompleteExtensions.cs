@@ -13,6 +13,7 @@ using Dalnonix.Graph.Cms.Query.Implementation;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions
 {
+    using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
     /// <summary>
     /// Autocomplete extensions for Dalnonix Graph queries.
     /// Enables autocomplete suggestions via the query-level autocomplete argument.

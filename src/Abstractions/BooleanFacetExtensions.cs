@@ -10,6 +10,7 @@ using Dalnonix.Graph.Cms.Query.Implementation;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions
 {
+    using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
     public static class BooleanFacetExtensions
     {
         /// <summary>

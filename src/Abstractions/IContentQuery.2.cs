@@ -18,7 +18,7 @@ using Dalnonix.Graph.Core.Authentication;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions;
 
-public interface IContentQuery
+internal interface IContentQuery
 {
     IContentQuery SearchFor(string query,
         string? highlightTag = null!,

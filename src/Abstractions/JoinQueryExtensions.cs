@@ -15,6 +15,7 @@ using Dalnonix.Graph.Cms.Query.Implementation;
 using Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions;
+using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 
 /// <summary>
 /// Provides the <see cref="JoinWith{TParent,TJoined}(IContentQuery{TParent},System.Action{IJoinQuery{TJoined}}?)"/> extension method that

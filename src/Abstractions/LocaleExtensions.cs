@@ -9,6 +9,7 @@ using EPiServer.Core;
 using Dalnonix.Graph.Cms.Query.Implementation;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions;
+using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 
 /// <summary>
 /// Contains <see cref="SetLocale{T}(Dalnonix.Graph.Cms.Query.Abstractions.IContentFacetQuery{T},Dalnonix.Graph.Cms.Query.Abstractions.QueryLocale[])"/> extension methods.

@@ -11,6 +11,7 @@ using EPiServer.Core;
 using Dalnonix.Graph.Cms.Query.Implementation;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions;
+using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 
 /// <summary>
 /// Contains base <see cref="OrderBy{T}(Dalnonix.Graph.Cms.Query.Abstractions.IContentFacetQuery{T},string,Dalnonix.Graph.Cms.Query.Implementation.OrderDirection)"/> extension methods.

@@ -11,6 +11,7 @@ using EPiServer.Core;
 using Dalnonix.Graph.Cms.Query.Implementation;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions;
+using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 
 /// <summary>
 /// Contains the <see cref="Skip{T}(Dalnonix.Graph.Cms.Query.Abstractions.IContentFacetQuery{T},int)"/> and <see cref="Limit{T}(Dalnonix.Graph.Cms.Query.Abstractions.IContentFacetQuery{T},int)"/> extension

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions;
+using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 
 /// <summary>
 /// Provides extension methods for configuring queries with pinned results.

@@ -11,6 +11,7 @@ using Dalnonix.Graph.Cms.Query.Implementation;
 using System;
 
 namespace Dalnonix.Graph.Cms.Query.Abstractions;
+using Query = Dalnonix.Graph.Cms.Query.Implementation.Query;
 
 /// <summary>
 /// Provides extension methods for configuring queries.

@@ -1,6 +1,6 @@
 /*
  * Builds HTTP headers for a Graph query from QueryAuthOptions. The single-key header and the Basic
- * credential are computed once from GraphOptions in the constructor. Null options or Default mode
+ * credential are computed once from GraphOptions in the constructor. Null options or None mode
  * get the shared read-only single-key map. Full-access and user modes get a new dictionary holding
  * the Basic header plus include-deleted and include-expired flags, and may add cg-username and
  * cg-roles.
@@ -40,7 +40,7 @@ internal class AuthenticationProvider: IAuthenticationProvider
 	
 	public IDictionary<string, string> GetAuthHeaders(QueryAuthOptions? options)
 	{
-		if (options == null || options.AuthenticationMode == AuthenticationMode.Default)
+		if (options == null || options.AuthenticationMode == AuthenticationMode.None)
 		{
 			// Every caller gets the same frozen instance; it is read-only, so adding to it through
 			// IDictionary throws.

@@ -6,7 +6,7 @@ namespace Dalnonix.Graph.Cms.Query.Configuration;
 
 internal static class FieldConfigurationExtensions
 {
-    public static bool IsPathOrSubPath(string fieldName, string path)
+    public static bool IsPathOrSubPath(this string fieldName, string path)
     {
         return fieldName == path
             || (fieldName.Length > path.Length

@@ -172,13 +172,13 @@ internal class FilterExpressionParser
         var innerFilter = filter is SynonymFilter synonymFilter ? synonymFilter.InnerFilter : filter;
         var operationName = innerFilter switch
         {
-            Filtering.StringFilters.ContainsFilter => nameof(FilterBuilderExtensions.Contains),
-            Filtering.StringFilters.StartsWithFilter => nameof(FilterBuilderExtensions.StartsWith),
-            Filtering.StringFilters.EndsWithFilter => nameof(FilterBuilderExtensions.EndsWith),
+            Filtering.StringFilters.ContainsFilter => nameof(Filters.Contains),
+            Filtering.StringFilters.StartsWithFilter => nameof(Filters.StartsWith),
+            Filtering.StringFilters.EndsWithFilter => nameof(Filters.EndsWith),
             // MatchFilter<T> is generic; identify it via its generic type definition
             _ when innerFilter.GetType().IsGenericType
                 && innerFilter.GetType().GetGenericTypeDefinition() == typeof(Dalnonix.Graph.Cms.Query.Filtering.FieldFilters.MatchFilter<>)
-                => nameof(FilterBuilderExtensions.Match),
+                => nameof(Filters.Match),
             _ => null
         };
 
@@ -234,7 +234,7 @@ internal class FilterExpressionParser
 
         switch (operationName)
         {
-            case nameof(FilterBuilderExtensions.Contains) or nameof(FilterBuilderExtensions.Match):
+            case nameof(Filters.Contains) or nameof(Filters.Match):
                 if (indexingType != IndexingType.Searchable)
                 {
                     throw new InvalidSearchFieldException(
@@ -245,7 +245,7 @@ internal class FilterExpressionParser
                 }
                 break;
 
-            case nameof(FilterBuilderExtensions.EndsWith):
+            case nameof(Filters.EndsWith):
                 if (indexingType == IndexingType.Searchable)
                 {
                     throw new InvalidSearchFieldException(
@@ -292,7 +292,7 @@ internal class FilterExpressionParser
             }
 
             GraphQLExpressionVisitor.ThrowIfUnregisteredComputedField(computedPath, _sourceType, _fieldMapping);
-            WhereClauseValidator.ValidateSingleField(computedPath, _sourceType, _fieldMapping, isForSearch: false);
+            WhereClauseValidator.ValidateSingleField(computedPath, _sourceType, _fieldMapping, allowComplexExpandable: false);
 
             // The path must be registered and valid as a filter field, not as a search field,
             // before it is replaced by its configured name.

@@ -21,6 +21,8 @@ using Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions;
 using Dalnonix.Graph.Cms.Query.Linq.Mapping;
 using Dalnonix.Graph.Cms.Query.Linq.Request;
 using Dalnonix.Graph.Cms.Query.Utilities.Validators;
+using Dalnonix.Graph.Cms.Query.Implementation.Serialization;
+using FullTextSearchExpression = Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions.FullTextSearchExpression;
 
 namespace Dalnonix.Graph.Cms.Query.Implementation;
 
@@ -29,7 +31,7 @@ namespace Dalnonix.Graph.Cms.Query.Implementation;
 /// this same instance, so chained calls are not independent copies and one instance describes one
 /// request.
 /// </summary>
-internal class ContentQuery<T> : ISearchableContentQuery<T> where T : class, IContentData
+internal class ContentQuery<T> : ISearchableContentQuery<T>, ISearchFieldContentQuery<T>, IOrderedContentQuery<T>, IGetAsync<T> where T : class, IContentData
 {
     /// <summary>
     /// The request being built. It is passed to the queries created by Fields and JoinWithInternal,
@@ -475,7 +477,7 @@ internal class ContentQuery<T> : ISearchableContentQuery<T> where T : class, ICo
         }
 
         // Metadata properties that cannot be queried are rejected here, as for Where/Facet/OrderBy.
-        Validate.Autocomplete.IsNotNonQueryableMetadataProperty(validationFieldName, _fieldMapping);
+        Validate.Autocomplete.IsNotNonQueryableMetadataProperty(validationFieldName, _fieldMapping, "selector");
 
         var expandedName = ExpressionHelper.ExpandComplexFieldName(mappedFieldName, selector.Body);
         // The block is created on first use and SourceType is set only once, so later calls only
@@ -496,7 +498,7 @@ internal class ContentQuery<T> : ISearchableContentQuery<T> where T : class, ICo
         ArgumentException.ThrowIfNullOrWhiteSpace(fieldName);
         ArgumentNullException.ThrowIfNull(value);
         _ = Validate.Autocomplete.LimitWithinRange(limit)
-            .IsNotNonQueryableMetadataProperty(fieldName, _fieldMapping);
+            .IsNotNonQueryableMetadataProperty(fieldName, _fieldMapping, "fieldName");
 
         _queryExpression.Autocomplete ??= new AutocompleteBlockExpression();
         _queryExpression.Autocomplete.SourceType ??= typeof(T);

@@ -11,7 +11,6 @@ using EPiServer;
 using EPiServer.Core;
 using EPiServer.ServiceLocation;
 using EPiServer.Web;
-using Dalnonix.Graph.Cms.Query.Extensions;
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.ContentTypes;
 using System.Collections.Generic;
@@ -87,9 +86,9 @@ internal sealed class ContentQueryWithJoin<TParent, TJoined> : IGetAsync<JoinedC
     /// </summary>
     public async Task<IContentResult<JoinedContent<TParent, TJoined>>> GetAsContentAsync(CancellationToken cancellationToken = default)
     {
-        // Execute join query. _parent.GetAsync<JsonElement>() returns IContentResult<JsonElement>
+        // Execute join query. _parent.GetAsync() returns IContentResult<JsonElement>
         // where each element retains the full JSON structure including _metadata and _link fields
-        var result = await _parent.GetAsync<JsonElement>(_authOptions, _cacheOptions, cancellationToken).ConfigureAwait(false);
+        var result = await _parent.GetAsync(_authOptions, _cacheOptions, cancellationToken).ConfigureAwait(false);
 
         // Gives the property name under `_link` that holds the joined items for TJoined; the same
         // name is used when the parent query is built.

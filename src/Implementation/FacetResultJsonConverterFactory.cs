@@ -5,7 +5,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-using Dalnonix.Graph.Cms.Query.Implementation.Response.Results;
 
 namespace Dalnonix.Graph.Cms.Query.Implementation;
 

@@ -4,7 +4,6 @@
  * value is set once in the constructor and only read afterwards.
  */
 using Dalnonix.Graph.Cms.Query.Abstractions;
-using Dalnonix.Graph.Cms.Query.Implementation.Response.Results;
 
 namespace Dalnonix.Graph.Cms.Query.Implementation;
 

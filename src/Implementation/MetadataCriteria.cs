@@ -7,7 +7,6 @@ using System.Text;
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria;
 using Dalnonix.Graph.Cms.Query.Linq.Request;
-using Dalnonix.Graph.Cms.Query.Utilities.Extension;
 
 namespace Dalnonix.Graph.Cms.Query.Implementation;
 

@@ -24,6 +24,7 @@ using Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions;
 using Dalnonix.Graph.Cms.Query.Linq.Mapping;
 using Dalnonix.Graph.Cms.Query.Linq.Request;
 using Dalnonix.Graph.Cms.Query.Utilities.Validators;
+using FullTextSearchExpression = Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions.FullTextSearchExpression;
 
 namespace Dalnonix.Graph.Cms.Query.Implementation;
 
@@ -114,7 +115,7 @@ internal class Query : ISearchableQuery, IQuery, IToGraphQLString, IFacetQuery, 
         if (isExplicit)
         {
             var fullTextExpr = new FullTextSearchExpression(
-                searchQuery: query,
+                query: query,
                 searchOperator: SearchOperator.Match,
                 boost: boost,
                 highlightTag: highlightTag,
@@ -154,7 +155,7 @@ internal class Query : ISearchableQuery, IQuery, IToGraphQLString, IFacetQuery, 
 
         // No synonym slots are passed, even if SearchFor stored some.
         var expression = new FullTextSearchExpression(
-            searchQuery: _searchQuery,
+            query: _searchQuery,
             searchOperator: SearchOperator.Match,
             boost: boost,
             highlightTag: highlightTag,
@@ -231,7 +232,7 @@ internal class Query : ISearchableQuery, IQuery, IToGraphQLString, IFacetQuery, 
 
         var fieldExpression = new FieldSearchExpression(
                                 fieldName: fieldName,
-                                searchQuery: _searchQuery,
+                                query: _searchQuery,
                                 searchOperator: searchOperator,
                                 boost: boost,
                                 highlightTag: highlightTag,

@@ -20,7 +20,8 @@ using Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria;
 using Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions;
 using Dalnonix.Graph.Cms.Query.Linq.Mapping;
 using Dalnonix.Graph.Cms.Query.Linq.Request;
-using Dalnonix.Graph.Cms.Query.Linq.Response;
+using Dalnonix.Graph.Cms.Query.Implementation.Serialization;
+using FullTextSearchExpression = Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions.FullTextSearchExpression;
 using Dalnonix.Graph.Cms.Query.Utilities.Validators;
 
 namespace Dalnonix.Graph.Cms.Query.Implementation;
@@ -29,7 +30,7 @@ namespace Dalnonix.Graph.Cms.Query.Implementation;
 /// Every builder method changes _queryExpression or the auth and cache fields in place and returns
 /// this, so a chained call and a separate statement on the same instance have the same effect.
 /// </summary>
-internal class Query<T> : ISearchableQuery<T>,
+internal class Query<T> : ISearchableQuery<T>, ISearchFieldQuery<T>,
     IOrderedQuery<T> where T : class
 {
     /// <summary>
@@ -430,12 +431,12 @@ internal class Query<T> : ISearchableQuery<T>,
     IGetAsync<TProjection> IOutputFields<T>.Fields<TProjection>(
         params Expression<Func<TProjection, object>>[] selectors)
     {
-        return this.Fields(selectors);
+        return (IGetAsync<TProjection>)this.Fields(selectors);
     }
 
     IGetAsync<TProjection> IOutputFields<T>.Fields<TProjection>(params string[] fieldNames)
     {
-        return this.Fields<TProjection>(fieldNames);
+        return (IGetAsync<TProjection>)this.Fields<TProjection>(fieldNames);
     }
 
     /// <summary>

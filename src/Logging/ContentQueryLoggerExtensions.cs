@@ -6,7 +6,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.Logging;
-using Dalnonix.Graph.Cms.Query.Services;
 
 namespace Dalnonix.Graph.Cms.Query.Logging;
 

@@ -95,7 +95,7 @@ internal static class FormatHelper
 	/// </summary>
 	/// <param name="value">The string value to escape.</param>
 	/// <returns>The escaped string ready for use in GraphQL.</returns>
-	public static string EscapeGraphQLString(string value)
+	public static string EscapeGraphQLString(this string value)
 	{
 		if (string.IsNullOrEmpty(value))
 		{

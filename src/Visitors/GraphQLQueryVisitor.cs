@@ -461,7 +461,7 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 		// criteria unboosted.
 		if (expression.Boost.HasValue && expression.Boost.Value > 0)
 		{
-			var boosted = new BoostedCriteria(expression.Criteria, expression.Boost.Value);
+			var boosted = new BoostedCriteria((IBoostableGraphQlCriteria)expression.Criteria, expression.Boost.Value);
 			Output.Append(boosted.ToGraphQlFilter());
 		}
 		else
@@ -475,7 +475,7 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 	{
 		if (expression.Boost.HasValue && expression.Boost.Value > 0)
 		{
-			var boosted = new BoostedCriteria(expression.Criteria, expression.Boost.Value);
+			var boosted = new BoostedCriteria((IBoostableGraphQlCriteria)expression.Criteria, expression.Boost.Value);
 			Output.Append(boosted.ToGraphQlFilter());
 		}
 		else
@@ -489,7 +489,7 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 	{
 		if (expression.Boost.HasValue && expression.Boost.Value > 0)
 		{
-			var boosted = new BoostedCriteria(expression.Criteria, expression.Boost.Value);
+			var boosted = new BoostedCriteria((IBoostableGraphQlCriteria)expression.Criteria, expression.Boost.Value);
 			Output.Append(boosted.ToGraphQlFilter());
 		}
 		else

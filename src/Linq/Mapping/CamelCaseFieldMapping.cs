@@ -56,10 +56,10 @@ internal class CamelCaseFieldMapping : IFieldMapping
         var graphFieldName = GetFieldName(type, memberExpression);
 
         return new GraphFieldMapping(
-            propertyName: memberPath,
-            graphFieldName: graphFieldName,
-            indexingType: null,
-            disabledErrorMessage: null);
+            PropertyName: memberPath,
+            GraphFieldName: graphFieldName,
+            IndexingType: null,
+            DisabledErrorMessage: null);
     }
 
     public ResolvedFieldConfiguration FindConfigurationForType(Type type)

@@ -5,7 +5,6 @@
 using System;
 using System.Linq.Expressions;
 using Dalnonix.Graph.Cms.Query.Abstractions;
-using Dalnonix.Graph.Cms.Query.Language;
 
 namespace Dalnonix.Graph.Cms.Query.Linq.Request
 {

@@ -11,7 +11,6 @@
 using EPiServer.DataAbstraction;
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.Configuration;
-using Dalnonix.Graph.Cms.Query.Extensions;
 using Dalnonix.Graph.Cms.Query.Filtering;
 using Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria;
 using Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions;

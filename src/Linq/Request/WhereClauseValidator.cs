@@ -336,7 +336,7 @@ internal static class WhereClauseValidator
 
         // When the property carries no indexing type, it is treated as Default, so an unannotated
         // sub-property is rejected for filtering.
-        var effectiveIndexingType = ExpressionHelper.ResolveEffectiveIndexingType(subProperty)
+        var effectiveIndexingType = ExpressionHelper.ResolveEffectiveIndexingType(subProperty, null)
             ?? IndexingType.Default;
 
         // Allow Default so complex-expandable types can pass; IsComplexExpandableType is the
@@ -396,7 +396,7 @@ internal static class WhereClauseValidator
         var property = FindPropertyInfo(mapping.PropertyName, sourceType);
         if (property != null)
         {
-            var resolved = ExpressionHelper.ResolveEffectiveIndexingType(property);
+            var resolved = ExpressionHelper.ResolveEffectiveIndexingType(property, null);
             if (resolved.HasValue)
             {
                 return resolved.Value;

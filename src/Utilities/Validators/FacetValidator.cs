@@ -24,7 +24,7 @@ internal sealed class FacetValidator
         // An explicit mapping value overrides the attributes; a field rather than a property, with
         // no mapping value, yields null and is refused.
         var indexingType = fieldMapping.IndexingType ??
-                           (property.Member is PropertyInfo propertyInfo ? ExpressionHelper.ResolveEffectiveIndexingType(propertyInfo) : null);
+                           (property.Member is PropertyInfo propertyInfo ? ExpressionHelper.ResolveEffectiveIndexingType(propertyInfo, null) : null);
 
         if (indexingType is IndexingType.Queryable or IndexingType.Searchable)
         {

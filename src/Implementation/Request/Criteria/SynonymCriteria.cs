@@ -66,8 +66,8 @@ internal sealed record SynonymCriteria(IGraphQlCriteria Inner, SynonymSlot[] Slo
         MatchCriteria => true,
         FullTextCriteria => true,
         FieldSearchCriteria fieldSearch => fieldSearch.SearchOperator is
-            Request.Expressions.SearchOperator.Contains or
-            Request.Expressions.SearchOperator.Like or
+            Request.Expressions.SearchOperator.Fuzzy or
+            Request.Expressions.SearchOperator.Wildcard or
             Request.Expressions.SearchOperator.Match,
         _ => false
     };

@@ -53,9 +53,9 @@ internal class BooleanFacetExpression : IFacetExpression
     /// with the value "false".
     /// </summary>
     public FacetRequestMetadata GetRequestMetadata() => new(
-        HasFilters: Selected.HasValue,
+        HasFilter: Selected.HasValue,
         Selected: Selected != null && Selected.Value,
-        Values: Selected is null ? Array.Empty<string>() : new[] { FilterValue(Selected.Value) },
+        Filters: Selected is null ? Array.Empty<string>() : new[] { FilterValue(Selected.Value) },
         Limit: Limit
     );
 

@@ -111,8 +111,6 @@ internal class ExpressionHierarchy<T> where T : IQueryExpression
     public void AppendGraphQl(StringBuilder builder, int depth) => this.Root.AppendGraphQl(builder, depth);
 }
 
-internal interface IExpressionNode<T> where T : IQueryExpression { }
-
 /// <summary>
 /// Holds every expression added for one exact path. The list starts with the constructor's
 /// expression, so it is never empty.

@@ -119,7 +119,7 @@ internal class FieldSearchExpression : IQueryExpression
 			query: _query,
 			searchOperator: _operator,
 			boost: _boost,
-			highlightTag: _highlightTag);
+			highlight: _highlightTag);
 
 		// With a null array the lifted comparison null > 0 is false, so a null or empty slot array
 		// returns the bare criteria, and one or more slots add the synonym wrapper.

@@ -111,7 +111,7 @@ internal class FullTextSearchExpression : IQueryExpression
 			query: _query,
 			searchOperator: _operator,
 			boost: _boost,
-			highlightTag: _highlightTag);
+			highlight: _highlightTag);
 
 		// The inner criteria may already be wrapped with synonym unpacking; the wrapped
 		// full-text criteria is used in that case.

@@ -18,6 +18,8 @@ internal partial record NotFilterExpression(IQueryExpression InnerExpression) : 
 	/// </summary>
 	public string FieldName => (this.InnerExpression as IFilterExpression)?.FieldName ?? string.Empty;
 
+	public IGraphQlCriteria? Criteria => InnerExpression.Criteria is { } inner ? new NotCriteria(inner) : null;
+
 	/// <summary>
 	/// Accepts the visitor.
 	/// </summary>

@@ -116,7 +116,7 @@ internal class NumberFacetExpression<T> : IFacetExpression where T : struct
 		if (this.Direction.HasValue)
 		{
 			// Any direction other than Asc renders as DESC.
-			var dir = this.Direction.Value == OrderDirection.Asc ? "ASC" : "DESC";
+			var dir = this.Direction.Value == OrderDirection.Ascending ? "ASC" : "DESC";
 			options.Add($"orderBy: {dir}");
 		}
 
@@ -163,15 +163,15 @@ internal class NumberFacetExpression<T> : IFacetExpression where T : struct
 	public FacetRequestMetadata GetRequestMetadata()
 	{
 		// Filter values are converted here without quoting or escaping. The flag passed as
-		// hasSearchFilters is true when at least one filter exists, and aggregatesRanges is always
+		// HasFilter is true when at least one filter exists, and Selected is always
 		// false here.
 		var searchFilters = this.Filters?.Select(f => Convert.ToString(f, CultureInfo.InvariantCulture) ?? string.Empty).ToArray() ?? [];
 		var searchRanges = searchFilters.Length != 0;
 
 		return new FacetRequestMetadata(
-			hasSearchFilters: searchRanges,
-			aggregatesRanges: false,
-			searchFilters: searchFilters,
-			searchLimit: this.Limit);
+			HasFilter: searchRanges,
+			Selected: false,
+			Filters: searchFilters,
+			Limit: this.Limit);
 	}
 }

@@ -55,7 +55,7 @@ internal class StringFacetExpression : IFacetExpression
         if (Direction is not null)
         {
             // Direction goes into the orderBy argument, apart from orderType.
-            var orderDir = Direction.Value == OrderDirection.ASC ? "ASC" : "DESC";
+            var orderDir = Direction.Value == OrderDirection.Ascending ? "ASC" : "DESC";
             parameters.Add($"orderBy: {orderDir}");
         }
 
@@ -69,7 +69,7 @@ internal class StringFacetExpression : IFacetExpression
         var filters = Filters?.ToArray() ?? [];
         return new FacetRequestMetadata(
             HasFilter: filters.Length > 0,
-            HasDateRangeFilter: false,
+            Selected: false,
             Filters: filters,
             Limit: Limit);
     }
