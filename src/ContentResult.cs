@@ -51,8 +51,6 @@ namespace Dalnonix.Graph.Cms.Query
             return Items.GetEnumerator();
         }
 
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-
         public IEnumerable<T> Items { get; }
 
         [JsonConverter(typeof(FacetResultJsonConverterFactory))]

@@ -3,7 +3,7 @@
  */
 namespace Dalnonix.Graph.Cms.Query
 {
-    public interface IContentResult<T> : IEnumerable<T>
+    public interface IContentResult<T>
     {
         IEnumerable<T> Items { get; }
 
