@@ -39,14 +39,14 @@ namespace Dalnonix.Graph.Cms.Query.Configuration
 		// IContent - Base interface with all the _metadata properties
 		var iContentConfig = new GraphTypeConfiguration(typeof(IContent), "_Content");
 		// Name and ContentGuid map into the _metadata object. They are Analyzed, as is every other
-		// default mapping except the two NoIndex entries that follow.
+		// default mapping except the two Disabled entries that follow.
 		iContentConfig.FieldMappings.Add(new GraphFieldMapping("Name", "_metadata.displayName", IndexingType.Analyzed));
 		iContentConfig.FieldMappings.Add(new GraphFieldMapping("ContentGuid", "_metadata.key", IndexingType.Analyzed));
-		// ContentLink and ParentLink keep their own names as targets but use IndexingType.NoIndex.
-		// Each carries a message pointing to ContentGuid or to parent-specific schema fields
-		// instead.
-		iContentConfig.FieldMappings.Add(new GraphFieldMapping("ContentLink", "ContentLink", IndexingType.NoIndex, "Property 'ContentLink' is not supported in queries. Use 'ContentGuid' instead to query by content identifier."));
-		iContentConfig.FieldMappings.Add(new GraphFieldMapping("ParentLink", "ParentLink", IndexingType.NoIndex, "Property 'ParentLink' is not supported in queries. ParentLink is not available in the Graph schema; use a parent-specific field exposed in the schema instead."));
+		// ContentLink and ParentLink keep their own names as targets but use IndexingType.Disabled,
+		// so a filter on them ends in the message each carries, pointing to ContentGuid or to
+		// parent-specific schema fields instead.
+		iContentConfig.FieldMappings.Add(new GraphFieldMapping("ContentLink", "ContentLink", IndexingType.Disabled, "Property 'ContentLink' is not supported in queries. Use 'ContentGuid' instead to query by content identifier."));
+		iContentConfig.FieldMappings.Add(new GraphFieldMapping("ParentLink", "ParentLink", IndexingType.Disabled, "Property 'ParentLink' is not supported in queries. ParentLink is not available in the Graph schema; use a parent-specific field exposed in the schema instead."));
 		defaultConfigurations.Add(iContentConfig);
 
 		// IChangeTrackable - Change tracking properties
