@@ -144,7 +144,7 @@ public class FieldConfigurationTests
             "Default filter" => products.Where(x => x.Note == "a"),
             "configured Disabled order" => host.Client.Query<Widget>().OrderBy(x => x.Title, OrderDirection.Ascending),
             "Default facet" => products.Facet(x => x.Note),
-            "Queryable contains" => products.Where(x => x.Brand!.Contains("a")),
+            "Queryable contains" => products.Where(x => x.Brand.Contains("a")),
             "computed unregistered" => products.Where(x => x.Hidden(), "a"),
             "computed Queryable contains" => products.Where(x => x.Label().Contains("a")),
             "computed Default sub-field filter" => products.Where(x => x.Maker().Street == "a"),
@@ -183,7 +183,7 @@ public class FieldConfigurationTests
         public decimal Price { get; set; }
 
         [IndexingType(IndexingType.Queryable)]
-        public string? Brand { get; set; }
+        public string Brand { get; set; } = "";
 
         [Searchable]
         public string? Body { get; set; }
@@ -192,7 +192,7 @@ public class FieldConfigurationTests
         public string? Secret { get; set; }
 
         [IndexingType(IndexingType.Default)]
-        public string? Note { get; set; }
+        public string Note { get; set; } = "";
     }
 
     public class Gadget : Product
@@ -209,7 +209,7 @@ public class FieldConfigurationTests
         [IndexingType(IndexingType.Queryable)]
         public string? Country { get; set; }
 
-        public string? Street { get; set; }
+        public string Street { get; set; } = "";
     }
 }
 
