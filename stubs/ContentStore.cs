@@ -1,7 +1,8 @@
 /*
  * Stand-in for the CMS's content repository: an in-memory store of the content items the host adds,
  * serving IContentLoader (load by reference and language) and IPermanentLinkMapper (content guid to
- * reference). A reference with WorkID 0 means the newest version of that item.
+ * reference). A reference with WorkID 0 means the newest version of that item; a null or invariant
+ * language matches an item in any language.
  */
 using System.Globalization;
 using EPiServer.Core;
@@ -35,7 +36,7 @@ public class InMemoryContentStore : IContentLoader, IPermanentLinkMapper
     private IContent? Find(ContentReference link, CultureInfo language) =>
         _items.Where(item => item.ContentLink.ID == link.ID
                 && (link.WorkID == 0 || item.ContentLink.WorkID == link.WorkID)
-                && (Equals(language, CultureInfo.InvariantCulture) || item is not ILocalizable localizable
+                && (language is null || Equals(language, CultureInfo.InvariantCulture) || item is not ILocalizable localizable
                     || localizable.Language.Name == language.Name))
             .MaxBy(item => item.ContentLink.WorkID);
 }
