@@ -840,7 +840,7 @@ namespace Dalnonix.Graph.Cms.Query
 				{
 					try
 					{
-						culture = CultureInfo.GetCultureInfo(locale.ToString());
+						culture = CultureInfo.GetCultureInfo(locale.ToString().Replace('_', '-'));
 					}
 					catch (CultureNotFoundException)
 					{
