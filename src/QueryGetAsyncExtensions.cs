@@ -245,9 +245,9 @@ public static class QueryGetAsyncExtensions
 		var result = await CastToGetAsync(query).GetSingleOrDefaultAsync(cancellationToken)
 			.ConfigureAwait(false);
 		var originalResult = result.Item;
-		// Same deserialization as GetSingleAsync, applied to whatever item
-		// IGetAsync.GetSingleOrDefaultAsync returns.
-		var deserializedResults = JsonSerializer.Deserialize<TOut>(originalResult);
+		// Same deserialization as GetSingleAsync; with no match the item is a default JsonElement,
+		// which gives a null item.
+		var deserializedResults = originalResult.ValueKind == JsonValueKind.Undefined ? null : JsonSerializer.Deserialize<TOut>(originalResult);
 		return new SingleContentResult<TOut>(deserializedResults, null, null, result.Excerpts);
 	}
 
