@@ -155,10 +155,10 @@ namespace Dalnonix.Graph.Cms.Query.Implementation
             if (truncateLeft < text.Length)
             {
                 // Searches backward within the kept range only, starting from its last character;
-                // the end moves to that space only when the space lies past the end of the
+                // the end moves to that space only when the space lies at or past the end of the
                 // highlight, so the highlight is never cut.
                 var wordEnd = text.LastIndexOf(' ', truncateLeft - 1, truncateLeft - truncateRight);
-                if (wordEnd > highlightEnd)
+                if (wordEnd >= highlightEnd)
                 {
                     truncateLeft = wordEnd;
                 }
