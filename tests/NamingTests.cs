@@ -19,7 +19,7 @@ public class NamingTests
         {
             "typed" => (await host.Client.Query<Article>().WithName("news list").GetAsync()).Items.Count(),
             "untyped" => (await host.Client.Query("Article").WithName("news list").Fields("Name").GetAsync()).Items.Count(),
-            _ => (await host.Client.QueryContent<ArticlePage>().WithName("news list").GetAsContentAsync()).Count()
+            _ => (await host.Client.QueryContent<AuthTests.ArticlePage>().WithName("news list").GetAsContentAsync()).Count()
         };
 
         Assert.Equal(entry == "content" ? 0 : 3, count);
