@@ -108,21 +108,9 @@ namespace EPiServer.Core
 
         public virtual ContentReference ContentLink { get; set; } = new(0);
 
-        public virtual ContentReference? ParentLink { get; set; }
-
         public virtual CultureInfo Language { get; set; } = CultureInfo.InvariantCulture;
 
-        public virtual DateTime Created { get; set; }
-
         public virtual DateTime Changed { get; set; }
-
-        public virtual DateTime? StartPublish { get; set; }
-
-        public virtual DateTime? StopPublish { get; set; }
-
-        public virtual string? URLSegment { get; set; }
-
-        public virtual int SortIndex { get; set; }
     }
 
     public class BlockData : IContentData
@@ -138,8 +126,6 @@ namespace EPiServer.Core
         public virtual ContentReference ContentLink { get; set; } = new(0);
 
         public virtual CultureInfo Language { get; set; } = CultureInfo.InvariantCulture;
-
-        public virtual DateTime Changed { get; set; }
     }
 
     public class ImageData : MediaData
