@@ -1107,8 +1107,8 @@ namespace Dalnonix.Graph.Cms.Query
 		}
 
 		/// <summary>
-		/// Returns a new copy of the base options each call, adding the flexible GUID converter and
-		/// the field-mapping converter factory.
+		/// Returns a new copy of the base options each call, adding the flexible GUID converter, the
+		/// locale culture converter and the field-mapping converter factory.
 		/// </summary>
 		private JsonSerializerOptions CreateSerializerOptions()
 		{
@@ -1117,6 +1117,7 @@ namespace Dalnonix.Graph.Cms.Query
 				Converters =
 				{
 					new FlexibleGuidConverter(),
+					new LocaleCultureConverter(),
 					new GraphFieldMappingConverterFactory(_fieldMapping)
 				}
 			};

@@ -42,7 +42,7 @@ public class FieldConfigurationTests
 
         Assert.Contains("ArticlePage  (where: {_metadata: { lastModified: { gt: \"2024-06-01T00:00:00.000Z\" } }}, orderBy: { _metadata: { displayName: ASC } })", LastQuery(host));
         var item = Assert.Single(result.Items);
-        Assert.Equal(("Autumn news", new DateTime(2024, 9, 1, 10, 0, 0, DateTimeKind.Utc)), (item.Name, item.Changed.ToUniversalTime()));
+        Assert.Equal(("Autumn news", new DateTime(2024, 9, 1, 10, 0, 0, DateTimeKind.Utc), "en-US"), (item.Name, item.Changed.ToUniversalTime(), item.Language.Name));
     }
 
     [Fact]
