@@ -118,10 +118,14 @@ public class QueryTests : IDisposable
             .Where(() => price >= 100 && !(name == "Pine table") || name.StartsWith("Steel")).Fields("Name").GetAsync();
         var content = await Client.QueryContent<ArticlePage>()
             .Where(x => x.Title.Contains("NEWS") && x.Views < 100).Fields<ArticleCard>("Title").GetAsync();
+        string[] brands = ["Lumo", "Acme"];
+        var captured = Client.Query<Product>().Where(x => brands.Contains(x.Brand));
 
         Assert.Equal(["Oak chair", "Steel lamp"], typed.Items.Select(p => p.Name));
         Assert.Equal("Oak chair,Steel lamp", Names(untyped.Items));
         Assert.Equal(["Harbour news"], content.Items.Select(a => a.Title));
+        Assert.Contains("{Brand: { in: [\"Lumo\", \"Acme\"] }}", Flat(captured.ToGraphQL()));
+        Assert.Equal(["Steel lamp"], (await captured.GetAsync()).Items.Select(p => p.Name));
     }
 
     [Fact]

@@ -89,9 +89,9 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
         /// <summary>
         /// Dispatch order matters. The filter helpers (Boost, Decay, Factor, Synonym, ContainsAny)
         /// are matched by method identity first. Next come matches by declaring type for string,
-        /// the string field extensions and Enumerable. Only the remaining calls are tried as
-        /// computed-field accessors, and anything left falls back to the Equals and instance
-        /// Contains handling.
+        /// the string field extensions, Enumerable and the span Contains. Only the remaining calls
+        /// are tried as computed-field accessors, and anything left falls back to the Equals and
+        /// instance Contains handling.
         /// </summary>
         protected override Expression VisitMethodCall(MethodCallExpression node)
         {
@@ -126,6 +126,16 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
             if (node.Method.DeclaringType == typeof(Enumerable))
             {
                 return VisitEnumerableMethodCall(node);
+            }
+            // C# 14 binds array.Contains(value) to MemoryExtensions.Contains(span, value), with the
+            // array under an implicit span conversion (and, with nullable annotations, an identity
+            // Convert); the array itself is handled as Enumerable.Contains.
+            if (node.Method.DeclaringType == typeof(MemoryExtensions) && node.Method.Name == "Contains" && node.Arguments.Count == 2
+                && node.Arguments[0] is MethodCallExpression { Method.Name: "op_Implicit" } spanConversion)
+            {
+                var array = spanConversion.Arguments[0];
+                return VisitEnumerableContainsMethodCall(
+                    array is UnaryExpression { NodeType: ExpressionType.Convert } convert ? convert.Operand : array, node.Arguments[1]);
             }
             // A non-null path means the call is accepted as a computed-field accessor, and the
             // path is validated against the registered configuration before any field expression
