@@ -499,10 +499,10 @@ namespace Dalnonix.Graph.Cms.Query
 			{
 				return await operation(stopwatch).ConfigureAwait(false);
 			}
-			catch (TaskCanceledException ex)
+			catch (TaskCanceledException ex) when (!cancellationToken.IsCancellationRequested)
 			{
-				// TaskCanceledException is caught first and always reported as a timeout, even
-				// when the caller's token fired; only other OperationCanceledException types are
+				// TaskCanceledException is caught first and reported as a timeout only when the
+				// caller's token did not fire; other OperationCanceledException types are
 				// filtered by the token in the next clause.
 				stopwatch.Stop();
 				_logger.LogQueryFailed(ex, queryName, stopwatch.ElapsedMilliseconds);
