@@ -195,7 +195,17 @@ internal class GraphFieldMappingConverter<T> : JsonConverter<T>
 
     public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)
     {
-        // Writes with the caller's options; no mapping is applied in reverse.
-        JsonSerializer.Serialize(writer, value, options);
+        // Writes with the caller's options minus the factory; no mapping is applied in reverse.
+        var nonFactoryOptions = new JsonSerializerOptions(options);
+        nonFactoryOptions.Converters.Clear();
+        foreach (var converter in options.Converters)
+        {
+            if (converter is not GraphFieldMappingConverterFactory)
+            {
+                nonFactoryOptions.Converters.Add(converter);
+            }
+        }
+
+        JsonSerializer.Serialize(writer, value, nonFactoryOptions);
     }
 }
