@@ -1112,6 +1112,12 @@ internal class Query<T> : ISearchableQuery<T>, ISearchFieldQuery<T>,
         }
 
         var memberInfo = selector.ResolveMember<T, TProperty>();
+        // Without a mapping, the plain member path is returned without any facetability check.
+        if (_fieldMapping is null)
+        {
+            return GetFieldName(selector);
+        }
+
         // Regular members resolve through GetMapping. Its field info drives both the facetability
         // check and the returned graph field name.
         var graphFieldInfo = _fieldMapping.GetMapping(typeof(T), memberInfo);
