@@ -62,8 +62,8 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
             return baseFilter;
         }
 
-        // Find the first "}" which should be the end of the innermost braces
-        var lastBraceIndex = baseFilter.IndexOf('}');
+        // Find the first "}" outside a quoted value, which should be the end of the innermost braces
+        var lastBraceIndex = IndexOfFirstUnquotedBrace(baseFilter);
         // The first closing brace closes whichever object was opened last, so the boost sits
         // beside the operator inside it; with no brace at all, the filter comes back without a
         // boost.
@@ -82,5 +82,22 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
         // in "eq: 1, boost: 3}".
         return filterWithBoost;
     }
+
+        internal static int IndexOfFirstUnquotedBrace(string text)
+        {
+            var inString = false;
+            for (var i = 0; i < text.Length; i++)
+            {
+                var c = text[i];
+                if (inString)
+                {
+                    if (c == '\\') i++;
+                    else if (c == '"') inString = false;
+                }
+                else if (c == '"') inString = true;
+                else if (c == '}') return i;
+            }
+            return -1;
+        }
 }
 } 
