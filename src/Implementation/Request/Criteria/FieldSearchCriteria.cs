@@ -131,13 +131,11 @@ internal class FieldSearchCriteria : IGraphQlCriteria
         }
 
         var inner = InnerCriteria;
-        var currentDepth = depth;
-        while (inner is not null)
+        var currentDepth = depth + 1;
+        if (inner is not null)
         {
             builder.Append(", ");
             builder.Append(inner.ToGraphQl(currentDepth, includeContainingBraces: false));
-            currentDepth++;
-            inner = inner.InnerCriteria;
         }
 
         return builder.ToString();
