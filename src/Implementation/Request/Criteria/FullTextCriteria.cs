@@ -151,14 +151,13 @@ internal class FullTextCriteria : IGraphQlCriteria
         AppendBoost(builder, Boost);
 
         var inner = InnerCriteria;
-        while (inner is not null)
+        if (inner is not null)
         {
             // Chained criteria render at depth 1 or more, so they write neither the _fulltext key
-            // nor their own field matches.
+            // nor their own field matches. The chained criterion renders the rest of the chain.
             depth++;
             builder.Append(", ");
             builder.Append(inner.ToGraphQl(depth, includeContainingBraces: false));
-            inner = inner.InnerCriteria;
         }
 
         if (includeContainingBraces)
