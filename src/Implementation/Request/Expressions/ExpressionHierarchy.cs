@@ -39,6 +39,10 @@ internal class ExpressionHierarchy<T> where T : IQueryExpression
                     leaf.Expressions.Add(expression);
                     return;
                 }
+
+                throw new InvalidOperationException(
+                    $"Cannot add field '{key}' as a leaf because it is already defined as a branch with nested fields. " +
+                    $"GraphQL does not allow selecting the same field as both a scalar and an object.");
             }
 
             this.Root[key] = new ExpressionLeaf<T>(expression);
