@@ -120,12 +120,15 @@ public class QueryTests : IDisposable
             .Where(x => x.Title.Contains("NEWS") && x.Views < 100).Fields<ArticleCard>("Title").GetAsync();
         string[] brands = ["Lumo", "Acme"];
         var captured = Client.Query<Product>().Where(x => brands.Contains(x.Brand));
+        var tag = "light";
+        var tagged = await Client.Query<Product>().Where(x => x.Tags.Contains(tag)).GetAsync();
 
         Assert.Equal(["Oak chair", "Steel lamp"], typed.Items.Select(p => p.Name));
         Assert.Equal("Oak chair,Steel lamp", Names(untyped.Items));
         Assert.Equal(["Harbour news"], content.Items.Select(a => a.Title));
         Assert.Contains("{Brand: { in: [\"Lumo\", \"Acme\"] }}", Flat(captured.ToGraphQL()));
         Assert.Equal(["Steel lamp"], (await captured.GetAsync()).Items.Select(p => p.Name));
+        Assert.Equal(["Steel lamp"], tagged.Items.Select(p => p.Name));
     }
 
     [Fact]

@@ -1039,7 +1039,7 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
             var visitedMatch = Visit(match);
             if (source is MemberExpression memberExpr)
             {
-                if (match is MemberExpression match2)
+                if (match is MemberExpression match2 && IsParameterExpression(match2))
                 {
                     var fieldName = _mapping.GetFieldName(_sourceType, match2);
                     // Visiting the collection's owner folds a closure to its constant, whose field
