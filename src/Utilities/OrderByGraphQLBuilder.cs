@@ -192,6 +192,12 @@ internal static class OrderByGraphQLBuilder
 					string childField = parts[parts.Length - 1];
 
 					// Check for conflicts with parent
+					if (seenFieldPaths.Any(p => p.StartsWith(fieldName + ".", StringComparison.Ordinal)))
+					{
+						throw new InvalidOperationException(
+							$"Cannot order by '{fieldName}' as both a simple field and a parent path. " +
+							$"Field '{fieldName}' conflicts with nested field(s) already specified.");
+					}
 					var parentComponents = parts.Take(parts.Length - 1);
 					string currentPath = "";
 					foreach (var comp in parentComponents)
