@@ -306,7 +306,6 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 			}
 		}
 
-		IndentLevel--;
 		// Autocomplete renders through VisitAutocomplete as a single indented line of its
 		// criteria's filter text.
 		expression.Autocomplete?.Accept(this);
@@ -372,10 +371,11 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 
 		// After prefix either end, or a parenthesis begin.
 		var remainder = trimmed[("_fulltext".Length)..];
-		// Examples: "_fulltext" and "  _fulltext(extract: x)" return true; "_fulltextX",
-		// "_fulltext " and "_fulltext (x)" return false, because the character right after the
-		// prefix must be '('.
-		return remainder.IsEmpty || remainder[0] == '(';
+		// Examples: "_fulltext", "  _fulltext(extract: x)" and "_fulltext (x)" return true;
+		// "_fulltextX" and "_fulltext " return false, because the first non-space character after
+		// the prefix must be '('.
+		var afterSpaces = remainder.TrimStart();
+		return remainder.IsEmpty || (!afterSpaces.IsEmpty && afterSpaces[0] == '(');
 	}
 
 	/// <summary>
