@@ -147,6 +147,8 @@ public class QueryTests : IDisposable
         { x => GraphQueryFilter.Synonym(x.Name == "Oak chair", SynonymSlot.One, SynonymSlot.Two), "{Name: { eq: \"Oak chair\", synonyms: [ONE, TWO]}}" },
         { x => GraphQueryFilter.Boost(GraphQueryFilter.Synonym(x.Name.StartsWith("Oak"), SynonymSlot.One), 2),
             "{Name: { startsWith: \"Oak\" , boost: 2, synonyms: [ONE]}}" },
+        { x => GraphQueryFilter.Boost(GraphQueryFilter.Synonym(x.Name != "Lamp {XL}", SynonymSlot.One), 2),
+            "{Name: { notEq: \"Lamp {XL}\" , boost: 2, synonyms: [ONE]}}" },
     };
 
     [Theory]

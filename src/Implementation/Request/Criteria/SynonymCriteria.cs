@@ -110,8 +110,8 @@ internal sealed record SynonymCriteria(IGraphQlCriteria Inner, SynonymSlot[] Slo
         var slotNames = string.Join(", ", Slots.Select(s => s.ToString().ToUpperInvariant()));
         var synonymsArg = $", synonyms: [{slotNames}]";
 
-        // Insert before the first closing "}" of the filter
-        var insertPos = filter.IndexOf('}');
+        // Insert before the first closing "}" of the filter, outside any quoted value
+        var insertPos = BoostableBaseCriteria.IndexOfFirstUnquotedBrace(filter);
         // With no closing brace the filter comes back unchanged, and the synonyms are left out.
         if (insertPos < 0) return filter;
 
