@@ -1,4 +1,4 @@
-// Jobs 17 (auth) and 21 (display filters), run as a site would on tests/Data/AuthArticles.json:
+// Auth and display filters, run as a site would on tests/Data/AuthArticles.json:
 // the headers the stand-in service receives, the items it keeps and the CMS content loaded back.
 using System.Globalization;
 using System.Security.Claims;

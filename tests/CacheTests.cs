@@ -1,4 +1,4 @@
-// Job 18 (result caching through the start's DefaultGraphResultCache), run as a site would on
+// Result caching through the start's DefaultGraphResultCache, run as a site would on
 // tests/Data/AuthArticles.json: how many queries reach the stand-in service.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Xunit;

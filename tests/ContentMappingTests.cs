@@ -1,4 +1,4 @@
-// Job 25: hits mapped to CMS content through IPermanentLinkMapper and IContentLoader, on
+// Hits mapped to CMS content through IPermanentLinkMapper and IContentLoader, on
 // tests/Data/content.json; also the content types and store items used by JoinTests and LocaleTests.
 using System.Globalization;
 using Dalnonix.Graph.Cms.Query.Abstractions;

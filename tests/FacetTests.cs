@@ -1,4 +1,4 @@
-// Job 7, facets: typed and untyped facets through the start and the Graph stand-in, which counts
+// Facets: typed and untyped facets through the start and the Graph stand-in, which counts
 // the values of facet-order-paging.json; FacetResult carries each facet's request metadata.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.Implementation;

@@ -1,4 +1,4 @@
-// Job 23, field configuration through the start's options: the default mappings, ConfigureField and
+// Field configuration through the start's options: the default mappings, ConfigureField and
 // ObjectGraphName, inheritance, [IndexingType]/[Searchable] and computed fields from the host's
 // IGraphConventionsProvider, on tests/Data/fieldconfiguration.json.
 using Dalnonix.Graph.Cms.Query.Configuration;

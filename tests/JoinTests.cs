@@ -1,4 +1,4 @@
-// Job 15: JoinWith on a content query; the _link children stored in tests/Data/content.json come
+// JoinWith on a content query; the _link children stored in tests/Data/content.json come
 // back as loaded content through GetAsync() and as JoinedContent of plain types through GetAsync<TOut>.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.ContentTypes;

@@ -1,4 +1,4 @@
-// Job 16: SetLocale and SetVariation on a content query, run on the News documents of
+// SetLocale and SetVariation on a content query, run on the News documents of
 // tests/Data/content.json.
 using System.Text.Json;
 using Dalnonix.Graph.Cms.Query.Abstractions;

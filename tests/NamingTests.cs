@@ -1,4 +1,4 @@
-// Job 20 (query naming), run as a site would on tests/Data/AuthArticles.json: the operation name
+// Query naming, run as a site would on tests/Data/AuthArticles.json: the operation name
 // and the X-Query-Name header the stand-in service receives.
 using Xunit;
 using static Dalnonix.Graph.Cms.Query.Tests.AuthTests;

@@ -1,4 +1,4 @@
-// Job 8, ordering: OrderBy and ThenBy by selector and by name, on nested paths; the Graph stand-in
+// Ordering: OrderBy and ThenBy by selector and by name, on nested paths; the Graph stand-in
 // sorts facet-order-paging.json by the orderBy it receives.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.Implementation;

@@ -1,4 +1,4 @@
-// Job 10, paging: Skip, Limit, IncludeTotal, the untyped cursor and GetAsyncEnumerable, read
+// Paging: Skip, Limit, IncludeTotal, the untyped cursor and GetAsyncEnumerable, read
 // through the Graph stand-in, which pages facet-order-paging.json and hands out cursors.
 using System.Text.Json;
 using Dalnonix.Graph.Cms.Query.Abstractions;

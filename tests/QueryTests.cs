@@ -1,4 +1,4 @@
-// Jobs 1, 2, 3, 4, 11, 12, 22 and 24: open, filter, execute and render queries through
+// Open, filter, execute and render queries through
 // AddGraphContentClient and the stand-ins, on tests/Data/query-items.json.
 using System.Linq.Expressions;
 using System.Text.Json;
@@ -26,7 +26,7 @@ public class QueryTests : IDisposable
     private static string Names(IEnumerable<JsonElement> items) =>
         string.Join(",", items.Select(i => i.GetProperty("Name").GetString()));
 
-    // Job 1
+    // Opening a query
     [Fact]
     public async Task Open_ContentTypedAndNamedQueries_ReachTheirObjects()
     {
@@ -47,7 +47,7 @@ public class QueryTests : IDisposable
         Assert.Throws<ArgumentException>(() => Client.Query(name));
     }
 
-    // Job 2
+    // Field filters
     [Fact]
     public async Task FieldFilters_SelectorAndName_NarrowItems()
     {
@@ -105,7 +105,7 @@ public class QueryTests : IDisposable
         Assert.ThrowsAny<ArgumentException>(() => Client.Query("Product").Where("Name", op, value));
     }
 
-    // Job 3
+    // LINQ filters
     [Fact]
     public async Task LinqFilters_TypedUntypedAndContent_Narrow()
     {
@@ -175,7 +175,7 @@ public class QueryTests : IDisposable
         Assert.IsType(exception, Record.Exception(() => Client.Query<Product>().Where(predicate).ToGraphQL()));
     }
 
-    // Job 4
+    // Filter builder
     [Fact]
     public async Task FilterBuilder_CombinedFilters_Narrow()
     {
@@ -222,7 +222,7 @@ public class QueryTests : IDisposable
         Assert.DoesNotContain("where", Client.QueryContent<ArticlePage>().Filter(Client.BuildFilter<ArticlePage>()).ToGraphQL());
     }
 
-    // Job 11
+    // Execute
     [Fact]
     public async Task Execute_TypedConvertedAndUntypedResults()
     {
@@ -237,7 +237,7 @@ public class QueryTests : IDisposable
         Assert.Equal([new DateTime(2023, 2, 1), new DateTime(2024, 1, 20)], deserialized.Items.Select(p => p.Released.Date));
     }
 
-    // Job 12
+    // Single item
     [Fact]
     public async Task Single_OneMatch_ComesBackAndTheLimitIsRestored()
     {
@@ -286,7 +286,7 @@ public class QueryTests : IDisposable
         }
     }
 
-    // Job 22
+    // Field selection
     [Fact]
     public async Task Fields_SelectedIntoDtosAndRawFields()
     {
@@ -319,7 +319,7 @@ public class QueryTests : IDisposable
         Assert.Throws<InvalidOperationException>(() => Client.QueryContent<ArticlePage>().Fields<ArticlePage>("Title"));
     }
 
-    // Job 24
+    // Render only
     [Fact]
     public void Render_EachKindOfQuery_WithoutCallingTheService()
     {

@@ -1,4 +1,4 @@
-// Job 14, autocomplete: typed and untyped Autocomplete; the stand-in's suggestions come back per
+// Autocomplete: typed and untyped Autocomplete; the stand-in's suggestions come back per
 // field in AutocompleteResult; AutocompleteValidator rejects fields the index cannot suggest.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 6, excerpts: WithExcerpts with a highlight; the _fulltext highlights stored in
+// Excerpts: WithExcerpts with a highlight; the _fulltext highlights stored in
 // Data/search.json come back through ExcerptProcessor, cut to the requested size.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.Implementation;

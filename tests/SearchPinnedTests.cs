@@ -1,4 +1,4 @@
-// Job 13, pinned results: WithPinned renders pinned: with the phrase given, or the last SearchFor.
+// Pinned results: WithPinned renders pinned: with the phrase given, or the last SearchFor.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Xunit;
 using Article = Dalnonix.Graph.Cms.Query.Tests.SearchTests.Article;

@@ -1,4 +1,4 @@
-// Job 9, ranking: WithRankingMode, WithMinimumScore, WithSemanticWeight render orderBy entries
+// Ranking: WithRankingMode, WithMinimumScore, WithSemanticWeight render orderBy entries
 // (OrderByGraphQLBuilder); the stand-in ignores them, so the GraphQL is checked.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.Implementation;

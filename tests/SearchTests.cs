@@ -1,4 +1,4 @@
-// Job 5, full-text and field search: SearchFor, the SearchFor extension (highlight, boost,
+// Full-text and field search: SearchFor, the SearchFor extension (highlight, boost,
 // synonyms), UsingField with an operator; searches OR'ed, filters AND'ed. Data: Data/search.json.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Dalnonix.Graph.Cms.Query.Implementation.Request.Expressions;

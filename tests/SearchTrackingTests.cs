@@ -1,4 +1,4 @@
-// Job 19, tracking: Track()/Track(source) with a search render tracking: and _track; the _track
+// Tracking: Track()/Track(source) with a search render tracking: and _track; the _track
 // values stored in Data/search.json come back in TrackUrls.
 using Dalnonix.Graph.Cms.Query.Abstractions;
 using Xunit;
