@@ -790,28 +790,28 @@ namespace Dalnonix.Graph.Cms.Query
 
 		public IAsyncEnumerable<JsonElement> GetAsyncEnumerable(
 			QueryAuthOptions? authOptions,
-			int pageSize = 20,
+			int pageSize = Defaults.PageSize,
 			CancellationToken cancellationToken = default)
 		{
 			// The untyped GetAsync method group is passed as the page fetcher.
 			return GetAsyncEnumerableCore(authOptions, pageSize, GetAsync, cancellationToken);
 		}
 
-		public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = 20, CancellationToken cancellationToken = default) where TOut : class
+		public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = Defaults.PageSize, CancellationToken cancellationToken = default) where TOut : class
 		{
 			return GetAsyncEnumerable<TOut>(null, pageSize, cancellationToken);
 		}
 
 		public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(
 			QueryAuthOptions? authOptions,
-			int pageSize = 20,
+			int pageSize = Defaults.PageSize,
 			CancellationToken cancellationToken = default) where TOut : class
 		{
 			// The typed GetAsync<TOut> method group is passed as the page fetcher.
 			return GetAsyncEnumerableCore(authOptions, pageSize, GetAsync<TOut>, cancellationToken);
 		}
 
-		public IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable(int pageSize = 20, CancellationToken cancellationToken = default)
+		public IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable(int pageSize = Defaults.PageSize, CancellationToken cancellationToken = default)
 		{
 			return GetAsContentAsyncEnumerable(null, pageSize, cancellationToken);
 		}
@@ -823,7 +823,7 @@ namespace Dalnonix.Graph.Cms.Query
 		/// </summary>
 		public async IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable(
 			QueryAuthOptions? authOptions,
-			int pageSize = 20,
+			int pageSize = Defaults.PageSize,
 			[System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
 		{
 			var targetQuery = _queries.FirstOrDefault() ??

@@ -160,7 +160,7 @@ public interface IContentQueryContainer
     /// <param name="pageSize">The number of items to fetch per page.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Async enumerable of JSON data.</returns>
-    IAsyncEnumerable<JsonElement> GetAsyncEnumerable(QueryAuthOptions authOptions, int pageSize = 20, CancellationToken cancellationToken = default);
+    IAsyncEnumerable<JsonElement> GetAsyncEnumerable(QueryAuthOptions authOptions, int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Executes the query using default auth options and returns results as asynchronous sequence of strongly typed CMS results.
@@ -169,7 +169,7 @@ public interface IContentQueryContainer
     /// <param name="pageSize">The number of items to fetch per page.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Async enumerable of typed CMS items.</returns>
-    IAsyncEnumerable<T> GetAsyncEnumerable<T>(int pageSize = 20, CancellationToken cancellationToken = default) where T : class;
+    IAsyncEnumerable<T> GetAsyncEnumerable<T>(int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default) where T : class;
 
     /// <summary>
     /// Executes the query using specified authentication options and returns results as asynchronous sequence of strongly typed CMS results.
@@ -179,7 +179,7 @@ public interface IContentQueryContainer
     /// <param name="pageSize">The number of items to fetch per page.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Async enumerable of typed CMS items.</returns>
-    IAsyncEnumerable<T> GetAsyncEnumerable<T>(QueryAuthOptions authOptions, int pageSize = 20, CancellationToken cancellationToken = default) where T : class;
+    IAsyncEnumerable<T> GetAsyncEnumerable<T>(QueryAuthOptions authOptions, int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default) where T : class;
 
     /// <summary>
     /// Executes the query using default auth configuration and returns results as asynchronous sequence casting them into IContent.
@@ -187,7 +187,7 @@ public interface IContentQueryContainer
     /// <param name="pageSize">The number of items to fetch per page.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Async enumerable of IContent items.</returns>
-    IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable(int pageSize = 20, CancellationToken cancellationToken = default);
+    IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable(int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Executes the query using specified authentication options and returns results as asynchronous sequence of IContent.
@@ -196,7 +196,7 @@ public interface IContentQueryContainer
     /// <param name="pageSize">The number of items to fetch per page.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Async enumerable of IContent items.</returns>
-    IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable(QueryAuthOptions authOptions, int pageSize = 20, CancellationToken cancellationToken = default);
+    IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable(QueryAuthOptions authOptions, int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Enescapes the valid GraphQL query string that can be used with the Content Graph API.

@@ -73,7 +73,7 @@ public static class QueryGetAsyncExtensions
 	/// <exception cref="InvalidOperationException">Thrown when the query doesn't support async operations.</exception>
 	public static IAsyncEnumerable<TOut> GetAsyncEnumerable<T, TOut>(
 		this IQuery<T> query,
-		int pageSize = 20,
+		int pageSize = Utilities.Defaults.PageSize,
 		CancellationToken cancellationToken = default)
 		where T : class
 		where TOut : class
@@ -201,7 +201,7 @@ public static class QueryGetAsyncExtensions
 	/// <exception cref="InvalidOperationException">Thrown when the query doesn't support async operations.</exception>
 	public static IAsyncEnumerable<JsonElement> GetAsyncEnumerable(
 		this IQuery query,
-		int pageSize = 20,
+		int pageSize = Utilities.Defaults.PageSize,
 		CancellationToken cancellationToken = default)
 	{
 		var asyncQuery = CastToGetAsync(query);

@@ -83,14 +83,14 @@ internal interface IContentQuery
     /// Each streamed item is one page result, with pageSize defaulting to 20.
     /// </summary>
     IAsyncEnumerable<IContentResult<TOut>> GetAsyncEnumerable<TOut>(
-        int pageSize = 20,
+        int pageSize = Utilities.Defaults.PageSize,
         CancellationToken cancellationToken = default) where TOut : class;
 
     /// <summary>
     /// Limited to BaseContentItem types and yields content items rather than page results.
     /// </summary>
     IAsyncEnumerable<IContent> GetAsContentAsyncEnumerable<TOut>(
-        int pageSize = 20,
+        int pageSize = Utilities.Defaults.PageSize,
         CancellationToken cancellationToken = default)
         where TOut : BaseContentItem;
 

@@ -953,7 +953,7 @@ internal class ContentQuery<T> : ISearchableContentQuery<T>, ISearchFieldContent
         return _parent.GetSingleOrDefaultAsync<TOut>(_authOptions, GetCacheOptions(), cancellationToken);
     }
 
-    public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = 20, CancellationToken cancellationToken = default)
+    public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default)
         where TOut : class
     {
         // Paged enumeration with a default page size of 20; only auth, page size and the token are
@@ -964,7 +964,7 @@ internal class ContentQuery<T> : ISearchableContentQuery<T>, ISearchFieldContent
 
     #region IGetAsContentAsync - Getting content as IContent
 
-    public IAsyncEnumerable<T> GetAsContentAsyncEnumerable(int pageSize = 20, CancellationToken cancellationToken = default)
+    public IAsyncEnumerable<T> GetAsContentAsyncEnumerable(int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default)
     {
         // Items arrive as content and are cast to T; an item of another type makes Cast throw
         // InvalidCastException when it is reached.

@@ -257,7 +257,7 @@ internal sealed class ContentQueryWithJoin<TParent, TJoined> : IGetAsync<JoinedC
     /// Returns an async enumerable over joined content results.
     /// Note: Streaming enumeration is not supported for joined content queries.
     /// </summary>
-    public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = 20, CancellationToken cancellationToken = default)
+    public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default)
         where TOut : class
     {
         // Always throws, whatever the arguments.

@@ -703,7 +703,7 @@ internal class Query : ISearchableQuery, IQuery, IToGraphQLString, IFacetQuery, 
     /// <summary>
     /// Only the auth options and page size go to the parent here; no cache options are passed.
     /// </summary>
-    public IAsyncEnumerable<JsonElement> GetAsyncEnumerable(int pageSize = 20, CancellationToken cancellationToken = default)
+    public IAsyncEnumerable<JsonElement> GetAsyncEnumerable(int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default)
     {
         return _parent.GetAsyncEnumerable(_authOptions, pageSize, cancellationToken);
     }

@@ -911,7 +911,7 @@ internal class Query<T> : ISearchableQuery<T>, ISearchFieldQuery<T>,
         return _parent.GetSingleOrDefaultAsync<TOut>(_authOptions, GetCacheOptions(), cancellationToken);
     }
 
-    public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = 20, CancellationToken cancellationToken = default) where TOut : class
+    public IAsyncEnumerable<TOut> GetAsyncEnumerable<TOut>(int pageSize = Utilities.Defaults.PageSize, CancellationToken cancellationToken = default) where TOut : class
     {
         // Unlike the other execution methods, this passes no cache options. pageSize defaults to
         // 20.

@@ -32,7 +32,7 @@ internal sealed class AutocompleteValidator
     {
         // A null limit means none was given and passes; the bounds are inclusive, so 1 and 1000
         // pass while 0 or 1001 throw.
-        if (limit.HasValue && (limit.Value < 1 || limit.Value > 1000))
+        if (limit.HasValue && (limit.Value < Defaults.AutocompleteLimitMin || limit.Value > Defaults.AutocompleteLimitMax))
         {
             throw new ArgumentOutOfRangeException(
                 nameof(limit),
