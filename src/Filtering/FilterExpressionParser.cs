@@ -224,8 +224,8 @@ internal class FilterExpressionParser
             return;
         }
 
-        var type = _fieldMapping.FindConfigurationForType(_sourceType);
-        if (type == null || !type.FieldMappingsByProperty.TryGetValue(computedFieldPath, out var fieldMapping))
+        var config = _fieldMapping.FindConfigurationForType(_sourceType);
+        if (config == null || !config.FieldMappingsByProperty.TryGetValue(computedFieldPath, out var fieldMapping))
         {
             return;
         }

@@ -122,8 +122,7 @@ public static partial class Filters
 
             // The path is built from typeof(T) together with the member expression, so the
             // receiver's static type takes part in resolving it.
-            var path = ExpressionHelper.GetMemberPath(typeof(T), memberExpression);
-            return path;
+            return ExpressionHelper.GetMemberPath(typeof(T), memberExpression);
         }
     };
 

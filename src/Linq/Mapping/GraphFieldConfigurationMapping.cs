@@ -113,7 +113,7 @@ internal class GraphFieldConfigurationMapping : IFieldMapping
         }
 
         // Fallback: synthesize a mapping from the string resolution.
-        return new GraphFieldMapping(memberPath, GetFieldName(type, memberExpression), (IndexingType?)null, null);
+        return new GraphFieldMapping(memberPath, GetFieldName(type, memberExpression), null, null);
     }
 
     public string GetComputedFieldName(Type type, string computedFieldPath)

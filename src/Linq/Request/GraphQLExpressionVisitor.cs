@@ -499,8 +499,7 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
                 throw new ArgumentException("ContainsAny values collection cannot be empty");
             }
 
-            var inCriteria = new InCriteria(fieldName, valuesList);
-            return new GraphQLCriteriaExpression(inCriteria);
+            return new GraphQLCriteriaExpression(new InCriteria(fieldName, valuesList));
         }
 
         /// <summary>
@@ -872,13 +871,13 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
                     }
 
                     // Handle field access (e.g., graphqlField.FieldName)
-                    if (member is FieldInfo fieldValue)
+                    if (member is FieldInfo field)
                     {
                         if (node.Expression is ConstantExpression constantExpression)
                         {
                             // The constant takes the member's declared type, so a captured string
                             // that is null stays typed string for the comparison handlers.
-                            return Expression.Constant(fieldValue.GetValue(constantExpression.Value), node.Type);
+                            return Expression.Constant(field.GetValue(constantExpression.Value), node.Type);
                         }
                     }
                     if (member is PropertyInfo property)
@@ -895,16 +894,16 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
                     return node;
             }
 
-            string memberName2 = node.Member.Name;
+            string qualifiedMemberName = node.Member.Name;
             if (node.Member.DeclaringType != null)
             {
-                memberName2 = $"{node.Member.DeclaringType.Name}.{node.Member.Name}";
+                qualifiedMemberName = $"{node.Member.DeclaringType.Name}.{node.Member.Name}";
             }
 
             // Other owners, such as a method call result or a conversion, are rejected with the
             // member's declaring type in the message.
             throw new NotSupportedException(
-                $"{memberName2} is of unsupported type {node.Expression?.NodeType}"
+                $"{qualifiedMemberName} is of unsupported type {node.Expression?.NodeType}"
             );
         }
 
@@ -1039,9 +1038,9 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
             var visitedMatch = Visit(match);
             if (source is MemberExpression memberExpr)
             {
-                if (match is MemberExpression match2 && IsParameterExpression(match2))
+                if (match is MemberExpression matchMember && IsParameterExpression(matchMember))
                 {
-                    var fieldName = _mapping.GetFieldName(_sourceType, match2);
+                    var fieldName = _mapping.GetFieldName(_sourceType, matchMember);
                     // Visiting the collection's owner folds a closure to its constant, whose field
                     // or property is then read to get the collection as it is at translation time.
                     if (Visit(memberExpr.Expression) is ConstantExpression constExpr)
@@ -1069,11 +1068,11 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
                 }
             }
 
-            if (source is MemberExpression memberExpr2)
+            if (source is MemberExpression sourceMember)
             {
                 if (visitedMatch is ConstantExpression constantExpr)
                 {
-                    var fieldName = _mapping.GetFieldName(_sourceType, memberExpr2);
+                    var fieldName = _mapping.GetFieldName(_sourceType, sourceMember);
                     // The single constant is wrapped in a one-element array, so
                     // x.Tags.Contains("a") becomes an InCriteria over ["a"]; a null constant gives
                     // an array holding one null.
@@ -1196,44 +1195,44 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
             if (visitedLeft is GraphQLCriteriaExpression leftCriteria &&
                 leftCriteria.Criteria is EqualsCriteria leftEquals &&
                 visitedRight is ConstantExpression rightBoolConst &&
-                rightBoolConst.Value is bool rightBoolValue1)
+                rightBoolConst.Value is bool rightBool)
             {
                 // Handle (criteria == true) or (criteria == false)
-                return new GraphQLCriteriaExpression(TrackComputedCriteria(new EqualsCriteria(leftEquals.Field, rightBoolValue1), _computedFieldCriteria.Contains(leftCriteria.Criteria)));
+                return new GraphQLCriteriaExpression(TrackComputedCriteria(new EqualsCriteria(leftEquals.Field, rightBool), _computedFieldCriteria.Contains(leftCriteria.Criteria)));
             }
 
             // A bool member was already turned into EqualsCriteria(field, true), so these branches
             // rebuild it with the compared bool. For example, x.IsHidden == false becomes
             // EqualsCriteria on that field with false. The computed flag is copied by checking
             // whether the original instance was tracked.
-            if (visitedRight is GraphQLCriteriaExpression rightCriteriaCase2 &&
-                rightCriteriaCase2.Criteria is EqualsCriteria rightEquals &&
+            if (visitedRight is GraphQLCriteriaExpression rightCriteria &&
+                rightCriteria.Criteria is EqualsCriteria rightEquals &&
                 visitedLeft is ConstantExpression leftBoolConst &&
-                leftBoolConst.Value is bool leftBoolValue2)
+                leftBoolConst.Value is bool leftBool)
             {
                 // Handle (true == criteria) or (false == criteria)
-                return new GraphQLCriteriaExpression(TrackComputedCriteria(new EqualsCriteria(rightEquals.Field, leftBoolValue2), _computedFieldCriteria.Contains(rightCriteriaCase2.Criteria)));
+                return new GraphQLCriteriaExpression(TrackComputedCriteria(new EqualsCriteria(rightEquals.Field, leftBool), _computedFieldCriteria.Contains(rightCriteria.Criteria)));
             }
 
             // Handle null checks on expressions: (expr == null) or (null == expr)
-            if (visitedLeft is GraphQLCriteriaExpression leftCriteria2 &&
-                leftCriteria2.Criteria is EqualsCriteria leftEquals2 &&
+            if (visitedLeft is GraphQLCriteriaExpression nullCheckedLeft &&
+                nullCheckedLeft.Criteria is EqualsCriteria nullCheckedLeftEquals &&
                 visitedRight is ConstantExpression rightNullConst &&
                 rightNullConst.Value == null)
             {
                 // Handle (criteria == null)
-                return new GraphQLCriteriaExpression(TrackComputedCriteria(new ExistCriteria(leftEquals2.Field, false), _computedFieldCriteria.Contains(leftCriteria2.Criteria)));
+                return new GraphQLCriteriaExpression(TrackComputedCriteria(new ExistCriteria(nullCheckedLeftEquals.Field, false), _computedFieldCriteria.Contains(nullCheckedLeft.Criteria)));
             }
 
             // An earlier equals criteria compared with null becomes a not-exists check on its
             // field, for example x.Flag == null on a bool? member.
-            if (visitedRight is GraphQLCriteriaExpression rightCriteria2 &&
-                rightCriteria2.Criteria is EqualsCriteria rightEquals2 &&
+            if (visitedRight is GraphQLCriteriaExpression nullCheckedRight &&
+                nullCheckedRight.Criteria is EqualsCriteria nullCheckedRightEquals &&
                 visitedLeft is ConstantExpression leftNullConst &&
                 leftNullConst.Value == null)
             {
                 // Handle (null == criteria)
-                return new GraphQLCriteriaExpression(TrackComputedCriteria(new ExistCriteria(rightEquals2.Field, false), _computedFieldCriteria.Contains(rightCriteria2.Criteria)));
+                return new GraphQLCriteriaExpression(TrackComputedCriteria(new ExistCriteria(nullCheckedRightEquals.Field, false), _computedFieldCriteria.Contains(nullCheckedRight.Criteria)));
             }
 
             throw new NotSupportedException(string.Format("Equality must be between a member/field and a constant"));
@@ -1268,17 +1267,17 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
             ConstantExpression? notEqualsValue = null;
             bool notEqualsIsComputed = false;
 
-            if (left is GraphQlFieldExpression leftField2)
+            if (left is GraphQlFieldExpression leftField)
             {
-                notEqualsFieldName = leftField2.FieldName;
-                notEqualsIsComputed = leftField2.IsComputed;
+                notEqualsFieldName = leftField.FieldName;
+                notEqualsIsComputed = leftField.IsComputed;
                 notEqualsValue = TryEvaluateToConstant(right)
                     ?? throw new NotSupportedException($"Computed field '{notEqualsFieldName}' not-equal comparison requires a constant right-hand side");
             }
-            else if (right is GraphQlFieldExpression rightField2)
+            else if (right is GraphQlFieldExpression rightField)
             {
-                notEqualsFieldName = rightField2.FieldName;
-                notEqualsIsComputed = rightField2.IsComputed;
+                notEqualsFieldName = rightField.FieldName;
+                notEqualsIsComputed = rightField.IsComputed;
                 notEqualsValue = TryEvaluateToConstant(left)
                     ?? throw new NotSupportedException($"Computed field '{notEqualsFieldName}' not-equal comparison requires a constant left-hand side");
             }
@@ -1299,21 +1298,21 @@ namespace Dalnonix.Graph.Cms.Query.Linq.Request
             if (left is GraphQLCriteriaExpression leftCriteriaNEQ &&
                 leftCriteriaNEQ.Criteria is EqualsCriteria leftEqualsNEQ &&
                 right is ConstantExpression rightBoolConstNEQ &&
-                rightBoolConstNEQ.Value is bool rightBoolValueNEQ1)
+                rightBoolConstNEQ.Value is bool rightBool)
             {
                 // (criteria != true) or (criteria != false)
-                return new GraphQLCriteriaExpression(TrackComputedCriteria(new NotEqualsCriteria(leftEqualsNEQ.Field, rightBoolValueNEQ1), _computedFieldCriteria.Contains(leftCriteriaNEQ.Criteria)));
+                return new GraphQLCriteriaExpression(TrackComputedCriteria(new NotEqualsCriteria(leftEqualsNEQ.Field, rightBool), _computedFieldCriteria.Contains(leftCriteriaNEQ.Criteria)));
             }
 
             // For a bool member, true != x.Flag becomes NotEqualsCriteria on the flag's field with
             // true, reusing the field name from the EqualsCriteria that VisitMember built.
-            if (right is GraphQLCriteriaExpression rightCriteriaNEQ2 &&
-                rightCriteriaNEQ2.Criteria is EqualsCriteria rightEqualsNEQ &&
+            if (right is GraphQLCriteriaExpression rightCriteria &&
+                rightCriteria.Criteria is EqualsCriteria rightEqualsNEQ &&
                 left is ConstantExpression leftBoolConstNEQ &&
-                leftBoolConstNEQ.Value is bool leftBoolValueNEQ2)
+                leftBoolConstNEQ.Value is bool leftBool)
             {
                 // (true != criteria) or (false != criteria)
-                return new GraphQLCriteriaExpression(TrackComputedCriteria(new NotEqualsCriteria(rightEqualsNEQ.Field, leftBoolValueNEQ2), _computedFieldCriteria.Contains(rightCriteriaNEQ2.Criteria)));
+                return new GraphQLCriteriaExpression(TrackComputedCriteria(new NotEqualsCriteria(rightEqualsNEQ.Field, leftBool), _computedFieldCriteria.Contains(rightCriteria.Criteria)));
             }
 
             // Pattern: (criteria != null) -> exists criteria

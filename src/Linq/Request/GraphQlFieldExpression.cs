@@ -47,11 +47,11 @@ internal class GraphQlFieldExpression : Expression
     /// </summary>
     public static string GetFieldName(object graphQlField)
     {
-        var _ = graphQlField.GetType().GetProperty("Name") ?? throw new InvalidOperationException($"The object of type '{graphQlField.GetType().FullName}' does not have a 'Name' property.");
+        var nameProperty = graphQlField.GetType().GetProperty("Name") ?? throw new InvalidOperationException($"The object of type '{graphQlField.GetType().FullName}' does not have a 'Name' property.");
 
         // A Name that is null, not a string, or blank raises InvalidOperationException, so callers
         // only ever receive non-empty names.
-        string? value = (_.GetValue(graphQlField) ?? throw new InvalidOperationException($"The 'Name' property on object of type '{graphQlField.GetType().FullName}' is null.")) as string;
+        string? value = (nameProperty.GetValue(graphQlField) ?? throw new InvalidOperationException($"The 'Name' property on object of type '{graphQlField.GetType().FullName}' is null.")) as string;
         if (value == null || string.IsNullOrWhiteSpace(value))
         {
             throw new InvalidOperationException($"The 'Name' property on object of type '{graphQlField.GetType().FullName}' must be a non-empty string.");
@@ -65,9 +65,9 @@ internal class GraphQlFieldExpression : Expression
     /// </summary>
     public static Type GetFieldType(object graphQlField)
     {
-        var _ = graphQlField.GetType().GetProperty("FieldType") ?? throw new InvalidOperationException($"The object of type '{graphQlField.GetType().FullName}' does not have a 'FieldType' property.");
+        var fieldTypeProperty = graphQlField.GetType().GetProperty("FieldType") ?? throw new InvalidOperationException($"The object of type '{graphQlField.GetType().FullName}' does not have a 'FieldType' property.");
 
-        return (Type)(_.GetValue(graphQlField)
+        return (Type)(fieldTypeProperty.GetValue(graphQlField)
             ?? throw new InvalidOperationException($"The 'FieldType' property on object of type '{graphQlField.GetType().FullName}' is null."));
     }
 }

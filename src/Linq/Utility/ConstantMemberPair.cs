@@ -93,20 +93,20 @@ internal class ConstantMemberPair
             return (constant, member);
 
         // Non-normal case: constant value is wrapped or arithmetic
-        if (TryEvaluateToConstant(a, out var constA)
-            && b is MemberExpression mA)
+        if (TryEvaluateToConstant(a, out var constantFromA)
+            && b is MemberExpression memberB)
         {
             // Reached for localVar == x.Name: a is a member on a captured object, compiles without
             // parameters and becomes the constant, while b stays the member.
-            return (constA, mA);
+            return (constantFromA, memberB);
         }
 
-        if (TryEvaluateToConstant(b, out var constB)
-            && a is MemberExpression mB)
+        if (TryEvaluateToConstant(b, out var constantFromB)
+            && a is MemberExpression memberA)
         {
             // For x.Name == localVar the attempt on a fails because x is an unbound parameter, so
             // b is evaluated instead and a is kept as the member.
-            return (constB, mB);
+            return (constantFromB, memberA);
         }
 
         return (null, null);
