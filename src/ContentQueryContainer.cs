@@ -449,9 +449,9 @@ namespace Dalnonix.Graph.Cms.Query
 			}
 
 			IReadOnlyList<string>? excerpts = null;
-			if (result.Excerpts?.TryGetValue(item, out var ex) == true)
+			if (result.Excerpts?.TryGetValue(item, out var itemExcerpts) == true)
 			{
-				excerpts = ex;
+				excerpts = itemExcerpts;
 			}
 
 			return new SingleContentResult<T>(item, result.Facets, trackUrl, excerpts);
@@ -685,23 +685,23 @@ namespace Dalnonix.Graph.Cms.Query
 				}
 
 				// Use LINQ to convert to dictionary with latest versions
-				var maps = group
+				var maxVersionByKey = group
 					.Select(i => (
 						Key: i.Metadata.Key,
 						Version: int.Parse(i.Metadata.Version, CultureInfo.InvariantCulture)
 					))
 					.GroupBy(i => i.Key)
-					.ToDictionary(key => key.Key, version => version.Max(i => i.Version));
+					.ToDictionary(g => g.Key, g => g.Max(i => i.Version));
 
-				// maps holds the highest version per key within this locale, so versions "3" and
-				// "5" give 5.
+				// maxVersionByKey holds the highest version per key within this locale, so versions
+				// "3" and "5" give 5.
 				foreach (var item in group)
 				{
 					if (item.Metadata != null && int.TryParse(item.Metadata.Version, out int version))
 					{
 						// Only the hit at the highest version is recorded; with two hits at the
 						// same version, the later one wins.
-						if (maps.TryGetValue(item.Metadata.Key, out int maxVersion) && version == maxVersion)
+						if (maxVersionByKey.TryGetValue(item.Metadata.Key, out int maxVersion) && version == maxVersion)
 						{
 							var lookupKey = (item.Metadata.Key, item.Metadata.Locale ?? string.Empty);
 							trackUrlLookup[lookupKey] = item;
@@ -710,14 +710,14 @@ namespace Dalnonix.Graph.Cms.Query
 				}
 
 				// Use LINQ to create content references
-				var references = PermanentLinkMapper.Find(maps.Keys)
-					.Where(i => maps.ContainsKey(i.Guid))
-					.Select(i => new ContentReference(i.ContentReference.ID, maps[i.Guid], i.ContentReference.ProviderName));
+				var references = PermanentLinkMapper.Find(maxVersionByKey.Keys)
+					.Where(i => maxVersionByKey.ContainsKey(i.Guid))
+					.Select(i => new ContentReference(i.ContentReference.ID, maxVersionByKey[i.Guid], i.ContentReference.ProviderName));
 	
 				// Load content items and place them in their original order positions
 				var contentList = LoadContentItems(references, culture, authOptions);
-				// The references keep only keys present in maps and carry the highest version; the
-				// query is lazy and is enumerated once inside LoadContentItems. The loaded item's
+				// The references keep only keys present in maxVersionByKey and carry the highest version;
+				// the query is lazy and is enumerated once inside LoadContentItems. The loaded item's
 				// ContentGuid plus this group's locale then finds the slots recorded in indexMap.
 				var localeKey = group.Key ?? string.Empty;
 				foreach (var content in contentList)
@@ -735,14 +735,14 @@ namespace Dalnonix.Graph.Cms.Query
 			}
 
 			// Filter out null entries (items that could not be loaded)
-			var result_items = new List<IContent>();
+			var loadedItems = new List<IContent>();
 			// A slot stays null when its group was skipped, the link mapper found no reference, or
 			// loading failed; those hits are dropped here.
 			foreach (var item in contentItems)
 			{
 				if (item != null)
 				{
-					result_items.Add(item);
+					loadedItems.Add(item);
 				}
 			}
 
@@ -763,7 +763,7 @@ namespace Dalnonix.Graph.Cms.Query
 			{
 				var convertedTrackUrls = new Dictionary<IContent, string>();
 				var convertedExcerpts = new Dictionary<IContent, IReadOnlyList<string>>();
-				foreach (var contentItem in result_items)
+				foreach (var contentItem in loadedItems)
 				{
 					var locale = (contentItem as ILocalizable)?.Language?.Name ?? string.Empty;
 					var lookupKey = (contentItem.ContentGuid, locale);
@@ -773,9 +773,9 @@ namespace Dalnonix.Graph.Cms.Query
 						{
 							convertedTrackUrls[contentItem] = url!;
 						}
-						if (result.Excerpts?.TryGetValue(sourceItem, out IReadOnlyList<string>? ex) == true)
+						if (result.Excerpts?.TryGetValue(sourceItem, out IReadOnlyList<string>? sourceExcerpts) == true)
 						{
-							convertedExcerpts[contentItem] = ex!;
+							convertedExcerpts[contentItem] = sourceExcerpts!;
 						}
 					}
 				}
@@ -785,7 +785,7 @@ namespace Dalnonix.Graph.Cms.Query
 				excerpts = convertedExcerpts.Count > 0 ? convertedExcerpts : null;
 			}
 
-			return new GetAsContentResult<IContent>(result_items, convertedFacets, result.Total, result.Cursor, trackUrls, result.CorrelationId, convertedAutocomplete, excerpts);
+			return new GetAsContentResult<IContent>(loadedItems, convertedFacets, result.Total, result.Cursor, trackUrls, result.CorrelationId, convertedAutocomplete, excerpts);
 		}
 
 		public IAsyncEnumerable<JsonElement> GetAsyncEnumerable(
@@ -1016,11 +1016,11 @@ namespace Dalnonix.Graph.Cms.Query
 			var options = this.CreateSerializerOptions<T>();
 
 			// Parse the typed data section
-			var facetResult = JsonSerializer.Deserialize<ContentResult<T>>(obj.GetRawText(), options)
+			var parsedResult = JsonSerializer.Deserialize<ContentResult<T>>(obj.GetRawText(), options)
 				?? throw new JsonException("Unable to parse typed data section");
 
 			// Apply FacetExpression metadata from the query
-			this.ApplyFacetMetadata(facetResult.Facets);
+			this.ApplyFacetMetadata(parsedResult.Facets);
 
 			// Extract _track URLs and excerpts from raw JSON before it's lost
 			IReadOnlyDictionary<T, string>? trackUrlMap = null;
@@ -1033,7 +1033,7 @@ namespace Dalnonix.Graph.Cms.Query
 				var excerptsDict = new Dictionary<T, IReadOnlyList<string>>();
 				// Keyed by the typed items, so two items equal under T's equality share one entry
 				// and the later value wins.
-				var typedItems = facetResult.Items.ToList(); // Materialize to ensure consistent enumeration order
+				var typedItems = parsedResult.Items.ToList(); // Materialize to ensure consistent enumeration order
 
 				int itemIndex = 0;
 
@@ -1093,17 +1093,17 @@ namespace Dalnonix.Graph.Cms.Query
 			// Create new instance with trackUrl and correlationId if available, otherwise use original
 			return trackUrlMap != null || excerptsMap != null || correlationId != null
 				? new ContentResult<T>(
-					facetResult.Items,
-					facetResult.Total,
-					facetResult.Skip,
-					facetResult.Limit,
-					facetResult.Cursor,
-					facetResult.Facets,
-					trackUrlMap ?? facetResult.TrackUrls,
+					parsedResult.Items,
+					parsedResult.Total,
+					parsedResult.Skip,
+					parsedResult.Limit,
+					parsedResult.Cursor,
+					parsedResult.Facets,
+					trackUrlMap ?? parsedResult.TrackUrls,
 					correlationId,
-					facetResult.Autocomplete,
-					excerptsMap ?? facetResult.Excerpts)
-				: facetResult;
+					parsedResult.Autocomplete,
+					excerptsMap ?? parsedResult.Excerpts)
+				: parsedResult;
 		}
 
 		/// <summary>
@@ -1161,13 +1161,13 @@ namespace Dalnonix.Graph.Cms.Query
 
 					// Copied before the joined converter is added below, so the converter's own
 					// options do not include itself.
-					var converterForType = new JsonSerializerOptions(options);
+					var converterOptions = new JsonSerializerOptions(options);
 					var converterType = typeof(JoinedContentJsonConverter<,>).MakeGenericType(parentType, childType);
 					var graphObjectName = joinedGraphObjectName ?? _fieldMapping.GetFieldName(childType);
 
 					// The converter type needs a constructor taking the graph object name and the
 					// options; otherwise this throws.
-					var converter = Activator.CreateInstance(converterType, graphObjectName, converterForType) as JsonConverter
+					var converter = Activator.CreateInstance(converterType, graphObjectName, converterOptions) as JsonConverter
 						?? throw new InvalidOperationException($"Failed to create converter for {converterType.Name}. Ensure the constructor signature matches (string, JsonSerializerOptions).");
 
 					options.Converters.Add(converter);

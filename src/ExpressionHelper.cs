@@ -578,9 +578,9 @@ namespace Dalnonix.Graph.Cms.Query
             if (declaringType is not null)
             {
                 var hasContentTypeAttr = declaringType.GetCustomAttribute<ContentTypeAttribute>(inherit: true) is not null;
-                var isDomainInterface = typeof(IContentData).IsAssignableFrom(declaringType);
+                var isContentData = typeof(IContentData).IsAssignableFrom(declaringType);
 
-                if (hasContentTypeAttr || isDomainInterface)
+                if (hasContentTypeAttr || isContentData)
                 {
                     if (configIndexingType.HasValue)
                     {

@@ -112,7 +112,7 @@ public class FacetResult<T>
         {
             // A new list is built on every read, sized to the facet count, and follows the
             // dictionary's enumeration order.
-            var metadata = new List<FacetFieldResult>(this._facets.Count);
+            var fieldResults = new List<FacetFieldResult>(this._facets.Count);
             foreach (var pair in this._facets)
             {
                 // A field with no recorded metadata gets FacetRequestMetadata.None, so every facet
@@ -121,10 +121,10 @@ public class FacetResult<T>
                     ? requestMetadata
                     : Implementation.FacetRequestMetadata.None;
 
-                metadata.Add(new FacetFieldResult(pair.Key, pair.Value, fieldMetadata));
+                fieldResults.Add(new FacetFieldResult(pair.Key, pair.Value, fieldMetadata));
             }
 
-            return metadata;
+            return fieldResults;
         }
     }
 

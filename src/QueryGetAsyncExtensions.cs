@@ -147,10 +147,10 @@ public static class QueryGetAsyncExtensions
 			.ConfigureAwait(false);
 		// Materialized once so the same list is indexed below for both deserialization and excerpt
 		// lookup, keeping positions aligned.
-		var rsList = result.Items.ToList();
+		var rawItems = result.Items.ToList();
 		// Each element is deserialized with default System.Text.Json options in the order of
-		// rsList, so deserializedItems[i] is the object made from rsList[i].
-		var deserializedItems = rsList
+		// rawItems, so deserializedItems[i] is the object made from rawItems[i].
+		var deserializedItems = rawItems
 				.Select(e => JsonSerializer.Deserialize<TOut>(e))
 				.ToList();
 
@@ -160,11 +160,11 @@ public static class QueryGetAsyncExtensions
 		if (result.Excerpts is not null)
 		{
 			var map = new Dictionary<TOut, IReadOnlyList<string>>();
-			for (var i = 0; i < rsList.Count; i++)
+			for (var i = 0; i < rawItems.Count; i++)
 			{
 				// Items without an excerpt are skipped. With three items where only the second has
 				// excerpts, the new map has one entry, keyed by deserializedItems[1].
-				if (result.Excerpts.TryGetValue(rsList[i], out var excerpts))
+				if (result.Excerpts.TryGetValue(rawItems[i], out var excerpts))
 				{
 					// The indexer overwrites, so if two deserialized items are equal under TOut's
 					// equality, the later item's excerpts win.
@@ -219,8 +219,8 @@ public static class QueryGetAsyncExtensions
 		// Awaited here so the single raw item can be deserialized before it is wrapped.
 		var result = await CastToGetAsync(query).GetSingleAsync(cancellationToken)
 			.ConfigureAwait(false);
-		var originalResult = result.Item;
-		var deserializedResult = JsonSerializer.Deserialize<TOut>(originalResult);
+		var rawItem = result.Item;
+		var deserializedResult = JsonSerializer.Deserialize<TOut>(rawItem);
 		// Excerpts are passed through as received, without the positional re-keying done in the
 		// list overload; the two middle arguments are null.
 		return new SingleContentResult<TOut>(deserializedResult, null, null, result.Excerpts);
@@ -244,11 +244,11 @@ public static class QueryGetAsyncExtensions
 	{
 		var result = await CastToGetAsync(query).GetSingleOrDefaultAsync(cancellationToken)
 			.ConfigureAwait(false);
-		var originalResult = result.Item;
+		var rawItem = result.Item;
 		// Same deserialization as GetSingleAsync; with no match the item is a default JsonElement,
 		// which gives a null item.
-		var deserializedResults = originalResult.ValueKind == JsonValueKind.Undefined ? null : JsonSerializer.Deserialize<TOut>(originalResult);
-		return new SingleContentResult<TOut>(deserializedResults, null, null, result.Excerpts);
+		var deserializedItem = rawItem.ValueKind == JsonValueKind.Undefined ? null : JsonSerializer.Deserialize<TOut>(rawItem);
+		return new SingleContentResult<TOut>(deserializedItem, null, null, result.Excerpts);
 	}
 
 	private static IGetAsync<T> CastToGetAsync<T>(IQuery<T> query) where T : class

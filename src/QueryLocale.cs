@@ -61,7 +61,7 @@ public readonly struct QueryLocale : IEquatable<QueryLocale>
 
 		// Every dash is replaced, so "zh-Hant-TW" becomes "zh_Hant_TW", and the result then goes
 		// through the string conversion and its non-empty check.
-		return (QueryLocale)cultureInfo.Name.Replace('-', '_');
+		return cultureInfo.Name.Replace('-', '_');
 	}
 
 	/// <summary>

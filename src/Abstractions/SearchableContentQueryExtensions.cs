@@ -1,7 +1,7 @@
 /*
  * Lets typed CMS content queries start a text search and add fields to it. It checks that the
  * receiver is the library's ContentQuery<T>, then passes the arguments to SearchForWithOptions or
- * UsingFieldWithOptions. The result is cast to ISearchFieldContentQuery<T>, the interface that
+ * UsingFieldWithOptions. The result is returned as ISearchFieldContentQuery<T>, the interface that
  * offers UsingField. A search therefore begins with SearchFor, and each further UsingField call
  * chains on what the previous one returned. Any other implementation of the interfaces is rejected
  * with InvalidOperationException.
@@ -35,11 +35,10 @@ public static class SearchableContentQueryExtensions
     {
         // Arguments go across in declared order with the constant true added last, so callers
         // cannot change that argument. When no synonym slots are given, params passes an empty
-        // array, not null. The explicit cast throws InvalidCastException if SearchForWithOptions
-        // returns an object that does not implement ISearchFieldContentQuery<T>.
+        // array, not null.
         return query is not ContentQuery<T> coreQuery
             ? throw new InvalidOperationException($"{nameof(SearchFor)} extension is only supported on queries created by IGraphContentClient. Received type: {query.GetType().Name}")
-            : (ISearchFieldContentQuery<T>)coreQuery.SearchForWithOptions(searchQuery, highlightTag, boost, synonymSlots, true);
+            : coreQuery.SearchForWithOptions(searchQuery, highlightTag, boost, synonymSlots, true);
     }
 
     /// <summary>
@@ -72,6 +71,6 @@ public static class SearchableContentQueryExtensions
         // method gets four arguments.
         return query is not ContentQuery<T> coreQuery
             ? throw new InvalidOperationException($"{nameof(UsingField)} extension is only supported on queries created by IGraphContentClient. Received type: {query.GetType().Name}")
-            : (ISearchFieldContentQuery<T>)coreQuery.UsingFieldWithOptions(fieldName, boost, highlightTag, synonymSlots);
+            : coreQuery.UsingFieldWithOptions(fieldName, boost, highlightTag, synonymSlots);
     }
 }

@@ -5,7 +5,7 @@
  * UsingFieldWithOptions. Unlike the content-query extensions, every UsingField call here hands a
  * SearchOperator to the query class: Match, unless the untyped overload with an explicit operator
  * is used. Receivers of any other type throw InvalidOperationException naming their runtime type.
- * Results are cast to the search-field interface so further UsingField calls can chain.
+ * Results are returned as the search-field interface so further UsingField calls can chain.
  */
 using System;
 using System.Runtime.CompilerServices;
@@ -36,11 +36,10 @@ public static class SearchableQueryExtensions
         // The arguments go across as searchQuery, highlightTag, boost, then synonym slots, with
         // true appended as a fixed last argument. For example, SearchFor("shoes", "em", 3)
         // forwards ("shoes", "em", 3, an empty SynonymSlot array, true). A null receiver fails the
-        // type test, and query.GetType() in the message then throws NullReferenceException. The
-        // cast throws InvalidCastException if the returned object lacks ISearchFieldQuery<T>.
+        // type test, and query.GetType() in the message then throws NullReferenceException.
         return query is not Implementation.Query<T> coreQuery
             ? throw new InvalidOperationException($"{nameof(SearchFor)} extension is only supported on queries created by IGraphClient. Received type: {query.GetType().Name}")
-            : (ISearchFieldQuery<T>)coreQuery.SearchForWithOptions(searchQuery, highlightTag, boost, synonymSlots, true);
+            : coreQuery.SearchForWithOptions(searchQuery, highlightTag, boost, synonymSlots, true);
     }
 
     /// <summary>
@@ -73,7 +72,7 @@ public static class SearchableQueryExtensions
         // tag "b".
         return query is not Implementation.Query<T> coreQuery
             ? throw new InvalidOperationException($"{nameof(UsingField)} extension is only supported on queries created by IGraphClient. Received type: {query.GetType().Name}")
-            : (ISearchFieldQuery<T>)coreQuery.UsingFieldWithOptions(fieldName, SearchOperator.Match, boost, highlightTag, synonymSlots);
+            : coreQuery.UsingFieldWithOptions(fieldName, SearchOperator.Match, boost, highlightTag, synonymSlots);
     }
 
     /// <summary>
@@ -94,7 +93,7 @@ public static class SearchableQueryExtensions
         // IGraphContentClient.Query(string) must be an Implementation.Query to pass the check.
         return query is not Implementation.Query coreQuery
             ? throw new InvalidOperationException($"{nameof(SearchFor)} extension is only supported on queries created by IGraphClient. Received type: {query.GetType().Name}")
-            : (ISearchFieldQuery)coreQuery.SearchForWithOptions(searchQuery, highlightTag, boost, synonymSlots, true);
+            : coreQuery.SearchForWithOptions(searchQuery, highlightTag, boost, synonymSlots, true);
     }
 
     /// <summary>
@@ -126,7 +125,7 @@ public static class SearchableQueryExtensions
         // boost 0.
         return query is not Implementation.Query coreQuery
             ? throw new InvalidOperationException($"{nameof(UsingField)} extension is only supported on queries created by IGraphClient. Received type: {query.GetType().Name}")
-            : (ISearchFieldQuery)coreQuery.UsingFieldWithOptions(fieldName, SearchOperator.Match, boost, highlightTag, synonymSlots);
+            : coreQuery.UsingFieldWithOptions(fieldName, SearchOperator.Match, boost, highlightTag, synonymSlots);
     }
 
     /// <summary>
@@ -157,6 +156,6 @@ public static class SearchableQueryExtensions
         // other than a literal 0 does not convert to SearchOperator.
         return query is not Implementation.Query coreQuery
             ? throw new InvalidOperationException($"{nameof(UsingField)} extension is only supported on queries created by IGraphClient. Received type: {query.GetType().Name}")
-            : (ISearchFieldQuery)coreQuery.UsingFieldWithOptions(fieldName, searchOperator, boost, highlightTag, synonymSlots);
+            : coreQuery.UsingFieldWithOptions(fieldName, searchOperator, boost, highlightTag, synonymSlots);
     }
 }
