@@ -3,8 +3,7 @@
  * on, it keeps only the excerpts that carry the start token and cuts each one to a window around
  * the first highlight. TruncateAroundHighlight picks that window. It calls AdjustBoundaryOutOfTag
  * both before and after snapping to spaces, so neither edge lands inside an HTML tag. In that
- * method truncateRight holds the start index of the kept range and truncateLeft holds its end
- * index.
+ * method rangeStart holds the start index of the kept range and rangeEnd holds its end index.
  */
 using Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria;
 
@@ -99,15 +98,15 @@ namespace Dalnonix.Graph.Cms.Query.Implementation
             var desiredContent = budget / 2;
             // Places the start token about half a budget in from the left: with budget 29 and the
             // token at index 50, the range runs from 36 to 65.
-            var truncateRight = Math.Max(0, startTokenIndex - desiredContent);
-            var truncateLeft = Math.Min(text.Length, truncateRight + budget);
+            var rangeStart = Math.Max(0, startTokenIndex - desiredContent);
+            var rangeEnd = Math.Min(text.Length, rangeStart + budget);
 
             // When the range hits the end of the text it is shorter than the budget, so the start
             // moves left: a token at 90 in a 100-character text gives 76..100, which widens to
             // 71..100.
-            if (truncateLeft - truncateRight < budget && truncateRight > 0)
+            if (rangeEnd - rangeStart < budget && rangeStart > 0)
             {
-                truncateRight = Math.Max(0, truncateLeft - budget);
+                rangeStart = Math.Max(0, rangeEnd - budget);
             }
 
             // Make sure the end token is fully inside the range.
@@ -120,68 +119,68 @@ namespace Dalnonix.Graph.Cms.Query.Implementation
             {
                 // This only ever widens the end, so a long highlight is kept whole even when that
                 // exceeds the budget.
-                truncateLeft = Math.Max(truncateLeft, Math.Min(text.Length, highlightEnd));
+                rangeEnd = Math.Max(rangeEnd, Math.Min(text.Length, highlightEnd));
             }
 
             // Never cut into the middle of an HTML tag.
-            truncateRight = AdjustBoundaryOutOfTag(text, truncateRight, true);
-            truncateLeft = AdjustBoundaryOutOfTag(text, truncateLeft, false);
+            rangeStart = AdjustBoundaryOutOfTag(text, rangeStart, true);
+            rangeEnd = AdjustBoundaryOutOfTag(text, rangeEnd, false);
 
             // Snap left edge: extend to word start.
-            if (truncateRight > 0)
+            if (rangeStart > 0)
             {
                 // Moving the start forward to just after a space drops a partial first word, but
                 // only when that space lies before the start token.
-                var wordStart = text.IndexOf(' ', truncateRight);
+                var wordStart = text.IndexOf(' ', rangeStart);
 
                 // If the nearest word boundary is before the highlight start token,
                 // use it directly instead of searching backwards (which could find an
                 // unrelated space far to the left).
                 if (wordStart >= 0 && wordStart < startTokenIndex)
                 {
-                    truncateRight = wordStart + 1;
+                    rangeStart = wordStart + 1;
                 }
                 else
                 {
-                    var lastWordStart = text.LastIndexOf(' ', truncateRight);
+                    var lastWordStart = text.LastIndexOf(' ', rangeStart);
                     if (lastWordStart >= 0)
                     {
-                        truncateRight = lastWordStart + 1;
+                        rangeStart = lastWordStart + 1;
                     }
                 }
             }
 
             // Snap right edge: extend to word end (must not cut highlight end token).
-            if (truncateLeft < text.Length)
+            if (rangeEnd < text.Length)
             {
                 // Searches backward within the kept range only, starting from its last character;
                 // the end moves to that space only when the space lies at or past the end of the
                 // highlight, so the highlight is never cut.
-                var wordEnd = text.LastIndexOf(' ', truncateLeft - 1, truncateLeft - truncateRight);
+                var wordEnd = text.LastIndexOf(' ', rangeEnd - 1, rangeEnd - rangeStart);
                 if (wordEnd >= highlightEnd)
                 {
-                    truncateLeft = wordEnd;
+                    rangeEnd = wordEnd;
                 }
             }
 
             // Re-adjust boundaries so word snapping doesn't re-cut an HTML tag.
-            truncateRight = AdjustBoundaryOutOfTag(text, truncateRight, true);
-            truncateLeft = AdjustBoundaryOutOfTag(text, truncateLeft, false);
+            rangeStart = AdjustBoundaryOutOfTag(text, rangeStart, true);
+            rangeEnd = AdjustBoundaryOutOfTag(text, rangeEnd, false);
 
-            var temp = text[truncateRight..truncateLeft];
+            var excerpt = text[rangeStart..rangeEnd];
 
             // An ellipsis is added only on a side where characters were dropped.
-            if (truncateRight > 0)
+            if (rangeStart > 0)
             {
-                temp = "…" + temp;
+                excerpt = "…" + excerpt;
             }
 
-            if (truncateLeft < text.Length)
+            if (rangeEnd < text.Length)
             {
-                temp += "…";
+                excerpt += "…";
             }
 
-            return temp;
+            return excerpt;
         }
 
         /// <summary>

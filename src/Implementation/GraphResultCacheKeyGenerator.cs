@@ -58,8 +58,7 @@ internal static class GraphResultCacheKeyGenerator
             keyBuilder.Append(SanitizeCacheKeySuffix(cacheOptions.CacheKeySuffix));
         }
 
-        var key = keyBuilder.ToString();
-        return key;
+        return keyBuilder.ToString();
     }
 
     private static string ComputeHash(string input)

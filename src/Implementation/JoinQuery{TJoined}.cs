@@ -170,9 +170,7 @@ internal class JoinQuery<TJoined> : IJoinQuery<TJoined>
             GraphQLExpressionVisitor.ThrowIfUnregisteredComputedField(computedFieldPath, typeof(TJoined), _fieldMapping);
             validationFieldName = computedFieldPath!;
             // The request gets the mapped computed name, while validation gets the raw path.
-            string? mapped = _fieldMapping.GetComputedFieldName(typeof(TJoined), computedFieldPath!);
-
-            return mapped;
+            return _fieldMapping.GetComputedFieldName(typeof(TJoined), computedFieldPath!);
         }
 
         // Handle regular member expressions

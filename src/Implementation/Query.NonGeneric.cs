@@ -323,8 +323,8 @@ internal class Query : ISearchableQuery, IQuery, IToGraphQLString, IFacetQuery, 
                 : throw new ArgumentException(
                     $"Value must be a string when using {ComparisonOperator.Match}.", nameof(value)),
             ComparisonOperator.Equals => new EqualityFilterExpression(fieldName, value),
-            ComparisonOperator.Exists => value is bool existingValue
-                ? new ExistFilterExpression(fieldName, existingValue)
+            ComparisonOperator.Exists => value is bool existsValue
+                ? new ExistFilterExpression(fieldName, existsValue)
                 : throw new ArgumentException(
                     $"Value must be a boolean when using {ComparisonOperator.Exists}.", nameof(value)),
             ComparisonOperator.In => new InFilterExpression(fieldName, ToInValues(value)),

@@ -619,10 +619,10 @@ internal class Query<T> : ISearchableQuery<T>, ISearchFieldQuery<T>,
     public IOrderedQuery<T> OrderBy<TProperty>(Expression<Func<T, TProperty>> selector, OrderDirection direction)
     {
         ArgumentNullException.ThrowIfNull(selector);
-        // raw is the mapped name used in the request, and validationFieldName is the name checked
-        // for sortability. Both are expanded with the same selector body.
-        var raw = this.GetFieldName(selector, out var validationFieldName);
-        var fieldName = raw.ExpandComplexFieldName(selector.Body);
+        // mappedFieldName is the mapped name used in the request, and validationFieldName is the
+        // name checked for sortability. Both are expanded with the same selector body.
+        var mappedFieldName = this.GetFieldName(selector, out var validationFieldName);
+        var fieldName = mappedFieldName.ExpandComplexFieldName(selector.Body);
 
         // Validate field is sortable when mapping is available (allows query building in tests without full mapping)
         if (_fieldMapping is not null)
@@ -839,16 +839,16 @@ internal class Query<T> : ISearchableQuery<T>, ISearchFieldQuery<T>,
             ? _fieldMapping.GetFieldName(typeof(TJoined))
             : throw new InvalidOperationException("JoinWith requires a field mapping. Use a typed query created by IGraphContentClient.");
 
-        var joinExpr = new JoinQuery<TJoined>(
+        var joinQuery = new JoinQuery<TJoined>(
             new JoinQueryExpression { ChildGraphObjectName = childTypeName },
             _fieldMapping);
 
         // The caller configures the join query before its expression is read, so every setting
         // made in the callback is captured.
-        configure(joinExpr);
+        configure(joinQuery);
 
         // Build the JoinExpression
-        _queryExpression.Join = joinExpr.GetExpression();
+        _queryExpression.Join = joinQuery.GetExpression();
 
         // The join on the shared expression replaces any earlier one. The returned object gets the
         // cache options resolved at this moment, so later WithoutCache or WithCacheOptions calls

@@ -167,7 +167,7 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 		// selection block is opened.
 		WriteIndented(whereVisitor.GetQuery());
 
-		// 5) Projection
+		// Projection
 		Output.AppendLine(" {");
 		IncreaseIndent();
 		// Explicit or raw fields get a multi-line items block; with neither, the compact default
@@ -576,9 +576,9 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 
 		for (var index = 0; index < expression.Expressions.Count; index++)
 		{
-			var queryExpressionBase = expression.Expressions[index];
+			var operand = expression.Expressions[index];
 			Output.Append("{ ");
-			queryExpressionBase.Accept(this);
+			operand.Accept(this);
 			Output.Append(" } ");
 
 			if (index + 1 != expression.Expressions.Count)
@@ -610,9 +610,9 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 		var list = expression.Expressions.ToList();
 		for (var index = 0; index < list.Count; index++)
 		{
-			var queryExpressionBase = list[index];
+			var operand = list[index];
 			Output.Append("{ ");
-			queryExpressionBase.Accept(this);
+			operand.Accept(this);
 			Output.Append(" }");
 
 			if (index + 1 != list.Count)
@@ -662,10 +662,10 @@ internal class GraphQLQueryVisitor : QueryExpressionVisitorBase
 					// The leaf text is cut from facet.ToGraphQL() at the position after the field
 					// name's last dot, and each leaf asks for name and count.
 					var lastDot = facet.FieldName.LastIndexOf('.');
-					var fieldName = facet.ToGraphQL();
+					var facetGraphQl = facet.ToGraphQL();
 					var leaf = lastDot >= 0
-						? fieldName[(lastDot + 1) ..]
-						: fieldName;
+						? facetGraphQl[(lastDot + 1) ..]
+						: facetGraphQl;
 
 					builder.Append(CultureInfo.InvariantCulture, $"{leaf} {{ name count }} ");
 				}

@@ -137,7 +137,7 @@ internal class WhereClauseVisitor : GraphQLQueryVisitor
 			// When include is Some: add value and includeOriginal only when value has items
 			if (_queryExpression.Variations.Include == VariationScope.Some && _queryExpression.Variations.Value.Count > 0)
 			{
-				var valueList = string.Join(", ", _queryExpression.Variations.Value.Select(v => "\"" + FormatHelper.EscapeGraphQLString((string)v) + "\""));
+				var valueList = string.Join(", ", _queryExpression.Variations.Value.Select(v => "\"" + FormatHelper.EscapeGraphQLString(v) + "\""));
 				variationParts.Add("value: [" + valueList + "]");
 				variationParts.Add("includeOriginal: " + (_queryExpression.Variations.IncludeOriginal ? "true" : "false"));
 			}

@@ -101,15 +101,13 @@ internal class JoinedContentJsonConverter<TParent, TJoined> : JsonConverter<Join
         // ReadLinkBlock returns null only for an empty _link object, because a block holding other
         // properties has already thrown. For example, "_link": {} throws here, while no _link at
         // all gives [].
-        var result = new JoinedContent<TParent, TJoined>
+        return new JoinedContent<TParent, TJoined>
         {
             Parent = parent,
             Children = children ?? (hasLinkBlock
                 ? throw new JsonException($"The _link block was present but did not contain the expected joined type '{_joinedGraphObjectName}'. Verify that the GraphQL object name matches the query.")
                 : [])
         };
-
-        return result;
     }
 
     /// <summary>

@@ -63,11 +63,11 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
         }
 
         // Find the first "}" outside a quoted value, which should be the end of the innermost braces
-        var lastBraceIndex = IndexOfFirstUnquotedBrace(baseFilter);
+        var firstBraceIndex = IndexOfFirstUnquotedBrace(baseFilter);
         // The first closing brace closes whichever object was opened last, so the boost sits
         // beside the operator inside it; with no brace at all, the filter comes back without a
         // boost.
-        if (lastBraceIndex == -1)
+        if (firstBraceIndex == -1)
         {
             // If no braces found, return the original filter (shouldn't happen with proper implementation)
             return baseFilter;
@@ -75,7 +75,7 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
 
         // Insert the boost before the closing brace
         // Example: "{eq: \"value\"}" becomes "{eq: \"value\", boost: 2}"
-        var filterWithBoost = baseFilter.Insert(lastBraceIndex, $", boost: {boost}");
+        var filterWithBoost = baseFilter.Insert(firstBraceIndex, $", boost: {boost}");
 
         // Insert keeps every character from the brace onward, so the closing braces of any
         // enclosing objects still follow the boost; for a boost of 3, text ending in "eq: 1}" ends

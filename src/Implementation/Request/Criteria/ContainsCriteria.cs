@@ -13,9 +13,7 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
     {
     public override string ToGraphQlFilter()
     {
-        var baseFilter = ToGraphQlFilterInternal("contains", Field, Value);
-
-        return baseFilter;
+        return ToGraphQlFilterInternal("contains", Field, Value);
     }
 
     public override string ToGraphQlFilterWithBoost(int boost)

@@ -13,9 +13,7 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
     {
     public override string ToGraphQlFilter()
     {
-        var baseFilter = ToGraphQlFilterInternal("endsWith", Field, Value);
-
-        return baseFilter;
+        return ToGraphQlFilterInternal("endsWith", Field, Value);
     }
 
     public override string ToGraphQlFilterWithBoost(int boost)

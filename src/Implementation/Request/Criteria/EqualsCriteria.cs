@@ -13,9 +13,7 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
     {
     public override string ToGraphQlFilter()
     {
-        var baseFilter = ToGraphQlFilterInternal("eq", Field, Value);
-
-        return baseFilter;
+        return ToGraphQlFilterInternal("eq", Field, Value);
     }
 
     public override string ToGraphQlFilterWithBoost(int boost)

@@ -14,8 +14,7 @@ namespace Dalnonix.Graph.Cms.Query.Implementation.Request.Criteria
     {
     public override string ToGraphQlFilter()
     {
-        var baseFilter = ToGraphQlFilterInternal("exist", Field, Exists);
-        return baseFilter;
+        return ToGraphQlFilterInternal("exist", Field, Exists);
     }
 
     public override string ToGraphQlFilterWithBoost(int boost)

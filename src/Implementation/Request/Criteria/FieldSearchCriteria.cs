@@ -131,11 +131,10 @@ internal class FieldSearchCriteria : IGraphQlCriteria
         }
 
         var inner = InnerCriteria;
-        var currentDepth = depth + 1;
         if (inner is not null)
         {
             builder.Append(", ");
-            builder.Append(inner.ToGraphQl(currentDepth, includeContainingBraces: false));
+            builder.Append(inner.ToGraphQl(depth + 1, includeContainingBraces: false));
         }
 
         return builder.ToString();

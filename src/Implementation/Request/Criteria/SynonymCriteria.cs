@@ -111,21 +111,21 @@ internal sealed record SynonymCriteria(IGraphQlCriteria Inner, SynonymSlot[] Slo
         var synonymsArg = $", synonyms: [{slotNames}]";
 
         // Insert before the first closing "}" of the filter, outside any quoted value
-        var insertPos = BoostableBaseCriteria.IndexOfFirstUnquotedBrace(filter);
+        var braceIndex = BoostableBaseCriteria.IndexOfFirstUnquotedBrace(filter);
         // With no closing brace the filter comes back unchanged, and the synonyms are left out.
-        if (insertPos < 0) return filter;
+        if (braceIndex < 0) return filter;
 
         // Walk backwards past any whitespace before the closing brace
-        var insertBefore = insertPos;
+        var insertIndex = braceIndex;
         // The whitespace just before the brace is trimmed so the argument follows the last value.
         // For example, a: { b: 1 } becomes a: { b: 1, synonyms: [ONE]}.
-        while (insertBefore > 0 && char.IsWhiteSpace(filter[insertBefore - 1]))
-            insertBefore--;
+        while (insertIndex > 0 && char.IsWhiteSpace(filter[insertIndex - 1]))
+            insertIndex--;
 
         // Remove deletes that whitespace run, then Insert places the argument at the same index,
         // directly ahead of the brace.
-        var result = filter.Remove(insertBefore, insertPos - insertBefore);
-        result = result.Insert(insertBefore, synonymsArg);
+        var result = filter.Remove(insertIndex, braceIndex - insertIndex);
+        result = result.Insert(insertIndex, synonymsArg);
         return result;
     }
 }

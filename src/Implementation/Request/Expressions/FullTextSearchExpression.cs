@@ -122,15 +122,15 @@ internal class FullTextSearchExpression : IQueryExpression
 			var innerCriteria = InnerExpression.BuildCriteria();
 
 			// The property pattern matches only a SynonymCriteria whose Inner is a
-			// FullTextCriteria and binds that Inner to inner in the same step. An inner expression
-			// without synonym slots falls through to the next branch.
-			if (innerCriteria is SynonymCriteria { Inner: FullTextCriteria inner })
+			// FullTextCriteria and binds that Inner to synonymInner in the same step. An inner
+			// expression without synonym slots falls through to the next branch.
+			if (innerCriteria is SynonymCriteria { Inner: FullTextCriteria synonymInner })
 			{
-				criteria.InnerCriteria = inner;
+				criteria.InnerCriteria = synonymInner;
 			}
-			else if (innerCriteria is FullTextCriteria inner2)
+			else if (innerCriteria is FullTextCriteria fullTextInner)
 			{
-				criteria.InnerCriteria = inner2;
+				criteria.InnerCriteria = fullTextInner;
 			}
 		}
 

@@ -165,13 +165,13 @@ internal class NumberFacetExpression<T> : IFacetExpression where T : struct
 		// Filter values are converted here without quoting or escaping. The flag passed as
 		// HasFilter is true when at least one filter exists, and Selected is always
 		// false here.
-		var searchFilters = this.Filters?.Select(f => Convert.ToString(f, CultureInfo.InvariantCulture) ?? string.Empty).ToArray() ?? [];
-		var searchRanges = searchFilters.Length != 0;
+		var filters = this.Filters?.Select(f => Convert.ToString(f, CultureInfo.InvariantCulture) ?? string.Empty).ToArray() ?? [];
+		var hasFilter = filters.Length != 0;
 
 		return new FacetRequestMetadata(
-			HasFilter: searchRanges,
+			HasFilter: hasFilter,
 			Selected: false,
-			Filters: searchFilters,
+			Filters: filters,
 			Limit: this.Limit);
 	}
 }
