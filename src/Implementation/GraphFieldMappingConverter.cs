@@ -49,20 +49,8 @@ internal class GraphFieldMappingConverter<T> : JsonConverter<T>
 
         // Deserialize normally first
         var jsonString = root.GetRawText();
-        var nonFactoryOptions = new JsonSerializerOptions(options);
-        // The factory is removed because it would pick this converter again for T and recurse
-        // without end. All other converters are kept, and the same options are used for every
-        // mapped value.
-        nonFactoryOptions.Converters.Clear();
-
-        // Copy non-factory converters
-        foreach (var converter in options.Converters)
-        {
-            if (converter is not GraphFieldMappingConverterFactory)
-            {
-                nonFactoryOptions.Converters.Add(converter);
-            }
-        }
+        // The same options are used for every mapped value.
+        var nonFactoryOptions = WithoutFactory(options);
 
         var result = JsonSerializer.Deserialize<T>(jsonString, nonFactoryOptions);
 
@@ -196,8 +184,17 @@ internal class GraphFieldMappingConverter<T> : JsonConverter<T>
     public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)
     {
         // Writes with the caller's options minus the factory; no mapping is applied in reverse.
+        JsonSerializer.Serialize(writer, value, WithoutFactory(options));
+    }
+
+    private static JsonSerializerOptions WithoutFactory(JsonSerializerOptions options)
+    {
         var nonFactoryOptions = new JsonSerializerOptions(options);
+        // The factory is removed because it would pick this converter again for T and recurse
+        // without end. All other converters are kept.
         nonFactoryOptions.Converters.Clear();
+
+        // Copy non-factory converters
         foreach (var converter in options.Converters)
         {
             if (converter is not GraphFieldMappingConverterFactory)
@@ -206,6 +203,6 @@ internal class GraphFieldMappingConverter<T> : JsonConverter<T>
             }
         }
 
-        JsonSerializer.Serialize(writer, value, nonFactoryOptions);
+        return nonFactoryOptions;
     }
 }
