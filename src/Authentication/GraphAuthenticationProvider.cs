@@ -63,7 +63,7 @@ internal class GraphAuthenticationProvider : IGraphAuthenticationProvider
         {
             if (!string.IsNullOrEmpty(user.Identity.Name))
             {
-                headers[UsernameHeader] = user.Identity.Name;
+                headers[UsernameHeader] = Uri.EscapeDataString(user.Identity.Name);
             }
 
             var roles = GetRoles(user);
@@ -71,7 +71,7 @@ internal class GraphAuthenticationProvider : IGraphAuthenticationProvider
             // "Editors,Admins".
             if (roles.Any())
             {
-                headers[RolesHeader] = string.Join(",", roles);
+                headers[RolesHeader] = string.Join(",", roles.Select(Uri.EscapeDataString));
             }
         }
 
